@@ -1,0 +1,41 @@
+using System.Drawing;
+using System.IO;
+
+namespace WPS
+{
+	public class SynthesisParameter
+	{
+		public bool isPapaer;
+		public Paper paper;
+		public Image image = null;
+		public int width;
+		public int height;
+ 
+		public SynthesisParameter(int w, int h)
+		{
+			isPapaer = false;
+			width = w;
+			height = h;
+		}
+
+		public SynthesisParameter(Paper inP)
+		{
+			isPapaer = true;
+			paper = inP;
+			if (File.Exists(paper.path))
+			{
+				image = Utility.LoadImage(paper.path);
+			}
+		}
+
+		public int Width
+		{
+			get { return (isPapaer && image != null) ? image.Width : width; }
+		}
+
+		public int Height
+		{
+			get { return (isPapaer && image != null) ? image.Height : height; }
+		}
+	}
+}
