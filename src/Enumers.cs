@@ -68,6 +68,12 @@ namespace WPS
         Title, Text
     };
 
+    // Preference.tooltip_enables の添字（0：メインウィンドウ）
+    public enum ToolTipPlace
+    {
+        application
+    };
+
     public enum SearchElement
     {
         None, FullPath, Name, Parent, Layout, Resize, Origin, Count, Display

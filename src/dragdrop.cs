@@ -5,7 +5,6 @@ using System.Drawing;
 using System.Runtime.InteropServices;
 using System.Threading;
 
-using SPI;
 
 namespace WPS {
 	public class DragListItemTracker {

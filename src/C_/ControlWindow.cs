@@ -74,14 +74,14 @@ namespace WPS
             ToolStripTool.AddSeparator(TS);
             ToolStripTool.AddButton(TS,CommandType.ShowHomePaper,IconType16.Base,BH);
             TimerButton=ToolStripTool.AddButton(TS,CommandType.ToggleTimer,
-            Preference.timerIsActive ? IconType16.Pause : IconType16.Play,BH);
+            Preference.timerIsActive ? IconType16.Stop : IconType16.Start,BH);
             ToolStripTool.AddSeparator(TS);
-            var DBtn1=ToolStripTool.AddDropDownButton(TS,CommandType.Layout,IconType16.Layout);
+            var DBtn1=ToolStripTool.AddDropDownButton(TS,CommandType.Layout,IconType16.Layout,null,null);
             ToolStripTool.ComboBoxToMenuItem(mWin.LayoutCombo,DBtn1.DropDownItems);
             DBtn1.DropDownOpening+=(s,e)=> {
                 ToolStripTool.SetCheckMarkToSubmenu(DBtn1.DropDownItems,mWin.LayoutCombo.SelectedIndex);
             };
-            var DBtn2=ToolStripTool.AddDropDownButton(TS,CommandType.Resize,IconType16.Resize);
+            var DBtn2=ToolStripTool.AddDropDownButton(TS,CommandType.Resize,IconType16.Resize,null,null);
             ToolStripTool.ComboBoxToMenuItem(mWin.ResizeCombo,DBtn2.DropDownItems);
             DBtn2.DropDownOpening+=(s,e)=> {
                 ToolStripTool.SetCheckMarkToSubmenu(DBtn2.DropDownItems,mWin.ResizeCombo.SelectedIndex);

@@ -167,7 +167,7 @@ private static string papergroupsPath; //グループに登録した画像の情
 
 			if (args.Length != 0) {
 				CreateDirectoryIfNotExists(GetUserPath("_profiles"));
-				userDirPath = GetUserPath("_profiles\\" + args[0]);
+				userDirPath = GetUserPath(Path.Combine("_profiles", args[0]));
 				user_profile_name = "::" + args[0];
 			} else {
 				user_profile_name = string.Empty;
@@ -201,7 +201,7 @@ private static string papergroupsPath; //グループに登録した画像の情
 			new_db_papers = new_paper_groups = true;
 
 			if (!LoadPref(prefPath, true)) {
-				if (!LoadPref(GetRootPath("data\\default.XML"), true)) { //初期設定ファイルを開く
+				if (!LoadPref(GetRootPath(Path.Combine("data", "default.XML")), true)) { //初期設定ファイルを開く
 					return false; //誤った初期設定ファイルだったら終了
 				} else {
 					LoadPref(prefPath, false);

@@ -370,7 +370,7 @@ namespace WPS
 
             Nodes[0].NodeFont = new System.Drawing.Font(Font, System.Drawing.FontStyle.Bold);
             Nodes[0].SelectedImageIndex = Nodes[0].ImageIndex = 0;
-            if (Preference.nowBrowseData.mode != RestoreMode.SelectFolder) Nodes[0].Expand();
+            if (Preference.nowBrowseData.mode != DispMode.フォルダ) Nodes[0].Expand();
 
             Preference.block_event = false;
 
@@ -619,7 +619,7 @@ namespace WPS
         {
             BeginUpdate();
             CollapseAll();
-            if (Preference.nowBrowseData.mode == RestoreMode.SelectFolder && SelectedNode != null)
+            if (Preference.nowBrowseData.mode == DispMode.フォルダ && SelectedNode != null)
             {
                 SelectTreeWithout(Preference.nowBrowseData.arg);
             }

@@ -56,7 +56,7 @@ namespace WPS
 				{
 					if (c.text.Length > 0)
 					{
-						Font f = (c.type == ToolTipExContentType.normal) ? nFont : bFont;
+						Font f = (c.type == ToolTipExContentType.Text) ? nFont : bFont;
 						using (SolidBrush b = new SolidBrush(Color.Black))
 						{
 							e.Graphics.DrawString(c.text,f,b,c.rect,format);
@@ -78,8 +78,8 @@ namespace WPS
 				{
 					if (c.text.Length > 0)
 					{
-						SizeF s = g.MeasureString(c.text,(c.type == ToolTipExContentType.normal) ? nFont : bFont,Preference.tooltip_width,format);
-						if (my > MARGIN && c.type == ToolTipExContentType.normal) my += SPACE;
+						SizeF s = g.MeasureString(c.text,(c.type == ToolTipExContentType.Text) ? nFont : bFont,Preference.tooltip_width,format);
+						if (my > MARGIN && c.type == ToolTipExContentType.Text) my += SPACE;
 						c.rect = new Rectangle(MARGIN,my,(int)s.Width + 1,(int)s.Height + 1);
 						if (c.rect.Width > mx) mx = c.rect.Width;
 						my += c.rect.Height;

@@ -1,0 +1,100 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using WPS;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace WPS.Tests
+{
+	/// <summary>
+	/// Program.Main と同じ順で WPS を起動する（新しいプロファイル＝新しい設定フォルダ）。
+	/// UI はテスト全体で一つの STA スレッドが動かす。
+	/// </summary>
+	public sealed class App : IDisposable
+	{
+		static Control ui;
+		public MainWindow Win;
+		public string Dir, Root;
+
+		static void StartUI()
+		{
+			if (ui != null) return;
+			var ready = new ManualResetEvent(false);
+			var t = new Thread(() => {
+				ui = new Control();
+				ui.CreateControl();
+				var h = ui.Handle;
+				ready.Set();
+				Application.Run();
+			});
+			t.IsBackground = true;
+			t.SetApartmentState(ApartmentState.STA);
+			t.Start();
+			ready.WaitOne();
+		}
+
+		public App(params string[] images)
+		{
+			StartUI();
+			string name = "test" + Guid.NewGuid().ToString("N").Substring(0, 8);
+			Preference.SetupUserPath(new[] { name });
+			Dir = Preference.userDirPath;
+			Root = Path.Combine(Dir, "Papers");
+			foreach (string image in images) MakeImage(Path.Combine(Root, image), 64, 48);
+			Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Dir, "share"));
+			Do(() => {
+				Assert.True(Preference.Setup());
+				Win = new MainWindow();
+				Win.Show();
+			});
+			Until(() => Status.StartsWith("起動完了"));
+		}
+
+		public static void MakeImage(string path, int w, int h)
+		{
+			Directory.CreateDirectory(Path.GetDirectoryName(path));
+			using (var b = new Bitmap(w, h)) {
+				using (var g = Graphics.FromImage(b)) {
+					g.Clear(Color.SteelBlue);
+					g.FillRectangle(Brushes.Orange, 0, 0, w / 2, h / 2);
+				}
+				b.Save(path, System.Drawing.Imaging.ImageFormat.Png);
+			}
+		}
+
+		public void Do(Action a) { ui.Invoke(a); }
+		public T Get<T>(Func<T> f) { return (T)ui.Invoke(f); }
+
+		// UI スレッドが動く間，条件が成り立つまで待つ
+		public void Until(Func<bool> cond, int ms = 15000)
+		{
+			var limit = DateTime.Now.AddMilliseconds(ms);
+			while (!Get(cond)) {
+				if (DateTime.Now > limit) throw new TimeoutException("状態: " + Get(() => Status));
+				Thread.Sleep(50);
+			}
+		}
+
+		public void Command(CommandType type) { Do(() => Win.DoCommand(type)); Thread.Sleep(100); Do(() => { }); }
+
+		public static T Field<T>(object o, string name)
+		{
+			return (T)o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(o);
+		}
+
+		public string Status { get { return Field<ToolStripStatusLabel>(Win, "MSG").Text; } }
+
+		public string[] Names { get { return Get(() => Win.LV.items.ConvertAll(i => i.Text).ToArray()); } }
+
+		public void Dispose()
+		{
+			Do(() => { if (!Win.IsDisposed) Win.Close(); });
+			try { Directory.Delete(Dir, true); } catch { }
+		}
+	}
+}
