@@ -18,6 +18,7 @@ namespace WPS.Tests
 	public sealed class App : IDisposable
 	{
 		static Control ui;
+		static Exception error;
 		public MainWindow Win;
 		public string Dir, Root;
 
@@ -29,6 +30,7 @@ namespace WPS.Tests
 				ui = new Control();
 				ui.CreateControl();
 				var h = ui.Handle;
+				Application.ThreadException += (s, e) => error = e.Exception;
 				ready.Set();
 				Application.Run();
 			});
@@ -75,12 +77,35 @@ namespace WPS.Tests
 		{
 			var limit = DateTime.Now.AddMilliseconds(ms);
 			while (!Get(cond)) {
+				if (error != null) { var e = error; error = null; throw new Exception("UI スレッドの例外", e); }
 				if (DateTime.Now > limit) throw new TimeoutException("状態: " + Get(() => Status));
 				Thread.Sleep(50);
 			}
 		}
 
-		public void Command(CommandType type) { Do(() => Win.DoCommand(type)); Thread.Sleep(100); Do(() => { }); }
+		// コマンドを実行し，非同期の処理が落ち着くまで待つ
+		public void Command(CommandType type) { Do(() => Win.DoCommand(type)); Settle(); }
+
+		public void Settle()
+		{
+			Thread.Sleep(200);
+			Until(() => true);
+		}
+
+		public void Select(string name)
+		{
+			Do(() => Win.LV.SelectSingleListItemVisible(Win.LV.items.FindIndex(i => i.Text == name)));
+			Settle();
+		}
+
+		public Paper Paper(string name) { return Get(() => Preference.db_papers.Find(p => System.IO.Path.GetFileName(p.path) == name)); }
+
+		// 保護されたイベント処理（キー・マウス）を呼ぶ
+		public void Raise(Control c, string method, EventArgs e)
+		{
+			Do(() => c.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(c, new object[] { e }));
+			Settle();
+		}
 
 		public static T Field<T>(object o, string name)
 		{

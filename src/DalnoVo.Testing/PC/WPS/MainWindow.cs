@@ -1189,8 +1189,11 @@ namespace WPS
         {
             if ((ModifierKeys == Keys.Control) && (e.Button == MouseButtons.Left) && (PB_ORIGINAL.Image != null))
             {
-                PropertyInfo pi = PB_ORIGINAL.GetType().GetProperty("ImageRectangle", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-                Rectangle targetRect = (Rectangle)pi.GetValue(PB_ORIGINAL, null);
+                // Zoom 表示された画像の矩形（Mono の PictureBox には ImageRectangle がない）
+                Size cs = PB_ORIGINAL.ClientSize, zs = PB_ORIGINAL.Image.Size;
+                double r = Math.Min((double)cs.Width / zs.Width, (double)cs.Height / zs.Height);
+                zs = new Size((int)(zs.Width * r), (int)(zs.Height * r));
+                Rectangle targetRect = new Rectangle((cs.Width - zs.Width) / 2, (cs.Height - zs.Height) / 2, zs.Width, zs.Height);
                 int x = e.Location.X - targetRect.X;
                 int y = e.Location.Y - targetRect.Y;
                 if ((x >= 0) && (y >= 0) && (x < targetRect.Width) && (y < targetRect.Height))
