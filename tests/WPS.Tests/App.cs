@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -98,12 +99,39 @@ namespace WPS.Tests
 			Settle();
 		}
 
+		// 開いたモーダルダイアログを待って，そのボタンを押す（ShowDialog は BeginInvoke から）
+		public void Later(Action a) { ui.BeginInvoke(a); }
+
+		public T Dialog<T>() where T : Form
+		{
+			T form = null;
+			Until(() => (form = Application.OpenForms.OfType<T>().FirstOrDefault()) != null && form.Visible);
+			return form;
+		}
+
+		public void Click<T>(string button) where T : Form
+		{
+			T form = Dialog<T>();
+			Do(() => Field<Button>(form, button).PerformClick());
+			Settle();
+		}
+
+		// リストの項目を編集（名前・原点・回数）して Enter で確定
+		public void Edit(CommandType type, string text)
+		{
+			Do(() => Win.LV.Focus());
+			Command(type);
+			var rtb = Get(() => Field<RenameTextBox>(Win.LV, "rtb"));
+			Do(() => rtb.Text = text);
+			Raise(rtb, "OnKeyDown", new KeyEventArgs(Keys.Enter));
+		}
+
 		public Paper Paper(string name) { return Get(() => Preference.db_papers.Find(p => System.IO.Path.GetFileName(p.path) == name)); }
 
 		// 保護されたイベント処理（キー・マウス）を呼ぶ
 		public void Raise(Control c, string method, EventArgs e)
 		{
-			Do(() => c.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(c, new object[] { e }));
+			Do(() => c.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { e.GetType() }, null).Invoke(c, new object[] { e }));
 			Settle();
 		}
 
