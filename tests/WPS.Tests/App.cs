@@ -129,7 +129,7 @@ namespace WPS.Tests
 		public Paper Paper(string name) { return Get(() => Preference.db_papers.Find(p => System.IO.Path.GetFileName(p.path) == name)); }
 
 		// 保護されたイベント処理（キー・マウス）を呼ぶ
-		public void Raise(Control c, string method, EventArgs e)
+		public void Raise(object c, string method, EventArgs e)
 		{
 			Do(() => c.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { e.GetType() }, null).Invoke(c, new object[] { e }));
 			Settle();
