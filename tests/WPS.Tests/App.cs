@@ -41,10 +41,13 @@ namespace WPS.Tests
 			ready.WaitOne();
 		}
 
-		public App(params string[] images)
+		public bool Keep;	// 設定フォルダを残す（次の起動で読む）
+
+		public App(params string[] images) : this("test" + Guid.NewGuid().ToString("N").Substring(0, 8), images) { }
+
+		public App(string name, string[] images)
 		{
 			StartUI();
-			string name = "test" + Guid.NewGuid().ToString("N").Substring(0, 8);
 			Preference.SetupUserPath(new[] { name });
 			Dir = Preference.userDirPath;
 			Root = Path.Combine(Dir, "Papers");
@@ -147,7 +150,8 @@ namespace WPS.Tests
 		public void Dispose()
 		{
 			Do(() => { if (!Win.IsDisposed) Win.Close(); });
-			try { Directory.Delete(Dir, true); } catch { }
+			Settle();
+			if (!Keep) try { Directory.Delete(Dir, true); } catch { }
 		}
 	}
 }
