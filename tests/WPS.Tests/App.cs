@@ -102,6 +102,21 @@ namespace WPS.Tests
 			Settle();
 		}
 
+		// フォームのイベント処理 (sender, e) を呼ぶ（ドロップなど）
+		public void Handle(object form, string method, object sender, EventArgs e)
+		{
+			Do(() => form.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, new[] { sender, e }));
+			Settle();
+		}
+
+		// ファイルのドロップ
+		public static DragEventArgs Drop(params string[] paths)
+		{
+			var data = new DataObject();
+			data.SetData(DataFormats.FileDrop, paths);
+			return new DragEventArgs(data, 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy);
+		}
+
 		// 開いたモーダルダイアログを待って，そのボタンを押す（ShowDialog は BeginInvoke から）
 		public void Later(Action a) { ui.BeginInvoke(a); }
 

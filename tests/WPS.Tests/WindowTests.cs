@@ -1,0 +1,91 @@
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Xunit;
+
+namespace WPS.Tests
+{
+	public class WindowTests
+	{
+		static GroupWindow OpenGroupWindow(App app, string title)
+		{
+			app.Command(CommandType.GroupWindow);
+			var win = app.Get(() => Application.OpenForms.OfType<GroupWindow>().First());
+			var lv1 = app.Get(() => App.Field<ListView>(win, "listview1"));
+			app.Handle(win, "OnCommandClick", new ToolStripMenuItem { Tag = CommandType.NewGroup }, System.EventArgs.Empty);
+			app.Handle(win, "OnAfterLabelEdit", lv1, new LabelEditEventArgs(lv1.SelectedIndices[0], title));
+			var lv2 = app.Get(() => App.Field<ListView>(win, "listview2"));
+			app.Handle(win, "OnListDragDrop", lv2, App.Drop(Path.Combine(app.Root, "b.png"), Path.Combine(app.Root, "a.png")));
+			return win;
+		}
+
+		// 13: グループを作って壁紙をドロップし，閉じるときの確認で保存，ツールバーのメニューから表示
+		[Fact]
+		public void GroupWindowCreatesGroupAndSavesOnYes()
+		{
+			using (var app = new App("a.png", "b.png", "c.png")) {
+				var win = OpenGroupWindow(app, "お気に入り");
+				Assert.Equal(new[] { "b.png", "a.png" }, app.Get(() => App.Field<ListView>(win, "listview2").Items.Cast<ListViewItem>().Select(i => i.Text).ToArray()));
+				app.Later(() => win.Close());
+				Assert.Equal("確認", app.Dialog<MyMessageBox>().Text);
+				app.Click<MyMessageBox>("B1");	// はい
+				app.Until(() => win.IsDisposed);
+				PaperGroup g = app.Get(() => Preference.pgroups.Single());
+				Assert.Equal("お気に入り", g.title);
+				Assert.Equal(new[] { "b.png", "a.png" }, g.paths.Select(Path.GetFileName));
+
+				// ツールバーのグループメニュー
+				app.Do(() => app.Win.GroupButton.ShowDropDown());
+				app.Settle();
+				var item = app.Get(() => app.Win.GroupButton.DropDownItems[2]);
+				Assert.Equal("お気に入り", item.Text);
+				app.Do(() => { item.PerformClick(); app.Win.GroupButton.HideDropDown(); });
+				app.Until(() => Preference.nowBrowseData.mode == DispMode.グループ);
+				Assert.Equal(new[] { "b.png", "a.png" }, app.Names);
+				Assert.Contains("グループ|お気に入り", app.Get(() => app.Win.Text));
+			}
+		}
+
+		// 13: いいえは編集を捨て，キャンセルはウィンドウを開いたまま
+		[Fact]
+		public void GroupWindowNoDropsAndCancelKeepsOpen()
+		{
+			using (var app = new App("a.png", "b.png")) {
+				var win = OpenGroupWindow(app, "x");
+				app.Later(() => win.Close());
+				app.Click<MyMessageBox>("B3");	// キャンセル
+				Assert.False(app.Get(() => win.IsDisposed));
+				Assert.Empty(app.Get(() => Preference.pgroups));
+				app.Later(() => win.Close());
+				app.Click<MyMessageBox>("B2");	// いいえ
+				app.Until(() => win.IsDisposed);
+				Assert.Empty(app.Get(() => Preference.pgroups));
+			}
+		}
+
+		// 14: チェックした壁紙を合成して壁紙表示，フォルダに保存して表示
+		[Fact]
+		public void SynthesisComposesShowsAndSaves()
+		{
+			using (var app = new App("a.png", "b.png")) {
+				app.Command(CommandType.Synthesis);
+				var win = app.Get(() => Application.OpenForms.OfType<SynthesisWindow>().First());
+				var lv = app.Get(() => App.Field<ListView>(win, "LV"));
+				app.Handle(win, "OnListDragDrop", lv, App.Drop(Path.Combine(app.Root, "a.png"), Path.Combine(app.Root, "b.png")));
+				Assert.Equal(3, app.Get(() => lv.CheckedItems.Count));	// 開いたときの選択項目＋ドロップした2枚
+				void Do(CommandType t) => app.Do(() => win.GetType().GetMethod("DoCommand", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(win, new object[] { t, null }));
+				Do(CommandType.Synthesis2);
+				var pb1 = app.Get(() => App.Field<PictureBox>(win, "PB1"));
+				app.Until(() => pb1.Image != null);
+				Assert.Equal(Preference.swin_opt_canvasX, app.Get(() => pb1.Image.Width));
+				Do(CommandType.ShowPaper2);
+				app.Settle();
+				using (var img = System.Drawing.Image.FromFile(Preference.imgPath)) Assert.Equal(Preference.swin_opt_canvasX, img.Width);
+				Do(CommandType.SaveAndShow);
+				string saved = Path.Combine(app.Root, "_a+b.JPG");
+				app.Until(() => File.Exists(saved) && app.Win.LV.selectedItem.Text == "_a+b.JPG");
+				Assert.Equal(1, app.Paper("_a+b.JPG").count);
+			}
+		}
+	}
+}
