@@ -87,5 +87,61 @@ namespace WPS.Tests
 				Assert.Equal(1, app.Paper("_a+b.JPG").count);
 			}
 		}
+
+		// 15: オプションの設定をメインウィンドウが反映する（拡張子・リサイズの最大・フォント）
+		[Fact]
+		public void OptionWindowSettingsApply()
+		{
+			using (var app = new App("a.png", "b.jpg")) {
+				int resizes = app.Get(() => app.Win.ResizeCombo.Items.Count);
+				app.Later(() => app.Win.DoCommand(CommandType.Option));
+				var win = app.Dialog<OptionWindow>();
+				app.Do(() => {
+					App.Field<TextBox>(win, "E21").Text = "jpg";
+					var n24 = App.Field<NumericUpDown>(win, "N24");
+					n24.Value = n24.Value + 1;
+					App.Field<NumericUpDown>(win, "N28").Value = 12;
+				});
+				app.Click<OptionWindow>("GB1");
+				app.Until(() => app.Win.LV.items.Count == 1);
+				Assert.Equal(new[] { "b.jpg" }, app.Names);
+				Assert.Null(app.Paper("a.png"));
+				Assert.Equal(resizes + 1, app.Get(() => app.Win.ResizeCombo.Items.Count));
+				Assert.Equal(12f, app.Get(() => app.Win.LV.Font.Size));
+				Assert.Equal("jpg", Preference.consts_exts1);
+			}
+		}
+
+		// 16: 最小化でコントロールウィンドウ：一覧の同期，次の壁紙，メインに戻る（ウィンドウマネージャが要る）
+		[Fact]
+		public void ControlWindowFollowsMainList()
+		{
+			using (var wm = System.Diagnostics.Process.Start("openbox"))
+			using (var app = new App("a.png", "b.png", "c.png")) {
+				try {
+					System.Threading.Thread.Sleep(1000);
+					app.Select("a.png");
+					app.Do(() => app.Win.WindowState = FormWindowState.Minimized);
+					var cw = app.Get(() => Application.OpenForms.OfType<ControlWindow>().FirstOrDefault());
+					app.Until(() => (cw = Application.OpenForms.OfType<ControlWindow>().FirstOrDefault()) != null && cw.Visible);
+					var lv = app.Get(() => App.Field<ListViewEx2>(cw, "LV"));
+					Assert.Equal(new[] { "a.png", "b.png", "c.png" }, app.Get(() => lv.Items.Cast<ListViewItem>().Select(i => i.Text).ToArray()));
+					Assert.Equal(0, app.Get(() => lv.SelectedIndices[0]));
+
+					app.Handle(cw, "OnCommandClick", new ToolStripButton { Tag = CommandType.Down }, System.EventArgs.Empty);
+					Assert.Equal("b.png", app.Get(() => app.Win.LV.selectedItem.Text));
+					Assert.Equal(1, app.Paper("b.png").count);
+					Assert.Contains("b.png", app.Get(() => App.Field<ToolStripStatusLabel>(cw, "MSG").Text));
+
+					app.Handle(cw, "OnCommandClick", new ToolStripButton { Tag = CommandType.ReturnToOrigin }, System.EventArgs.Empty);
+					Assert.Equal("a.png", app.Get(() => app.Win.LV.selectedItem.Text));
+
+					app.Handle(cw, "OnCommandClick", new ToolStripButton { Tag = CommandType.WakeupWindow }, System.EventArgs.Empty);
+					app.Until(() => app.Win.WindowState == FormWindowState.Normal && app.Win.Visible);
+				} finally {
+					wm.Kill();
+				}
+			}
+		}
 	}
 }
