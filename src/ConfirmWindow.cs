@@ -67,7 +67,7 @@ namespace WPS {
 			// 
 			B1.Location = new Point(10, 76);
 			B1.Name = "B1";
-			B1.Size = new Size(78, 25);
+			B1.Size = new Size(78, 30);
 			B1.TabIndex = 2;
 			B1.Text = "上書き";
 			B1.UseVisualStyleBackColor = true;
@@ -77,7 +77,7 @@ namespace WPS {
 			// 
 			B2.Location = new Point(94, 76);
 			B2.Name = "B2";
-			B2.Size = new Size(78, 25);
+			B2.Size = new Size(78, 30);
 			B2.TabIndex = 3;
 			B2.Text = "名前を変更";
 			B2.UseVisualStyleBackColor = true;
@@ -87,7 +87,7 @@ namespace WPS {
 			// 
 			B3.Location = new Point(178, 76);
 			B3.Name = "B3";
-			B3.Size = new Size(78, 25);
+			B3.Size = new Size(78, 30);
 			B3.TabIndex = 4;
 			B3.Text = "スキップ";
 			B3.UseVisualStyleBackColor = true;
@@ -97,7 +97,7 @@ namespace WPS {
 			// 
 			B4.Location = new Point(262, 76);
 			B4.Name = "B4";
-			B4.Size = new Size(78, 25);
+			B4.Size = new Size(78, 30);
 			B4.TabIndex = 5;
 			B4.Text = "中止";
 			B4.UseVisualStyleBackColor = true;
@@ -109,7 +109,7 @@ namespace WPS {
 			this.AutoScaleDimensions = new SizeF(8F, 17F);
 			this.AutoScaleMode = AutoScaleMode.Font;
 			this.CancelButton = B4;
-			this.ClientSize = new Size(350, 112);
+			this.ClientSize = new Size(350, 117);
 			this.Controls.Add(B4);
 			this.Controls.Add(B3);
 			this.Controls.Add(B2);

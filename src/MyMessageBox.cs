@@ -35,7 +35,7 @@ namespace WPS {
 			B1.DialogResult = DialogResult.Yes;
 			B1.Location = new Point(12, 48);
 			B1.Name = "B1";
-			B1.Size = new Size(70, 25);
+			B1.Size = new Size(80, 30);
 			B1.TabIndex = 1;
 			B1.Text = "はい";
 			B1.UseVisualStyleBackColor = true;
@@ -43,9 +43,9 @@ namespace WPS {
 			// B2
 			// 
 			B2.DialogResult = DialogResult.No;
-			B2.Location = new Point(88, 48);
+			B2.Location = new Point(98, 48);
 			B2.Name = "B2";
-			B2.Size = new Size(70, 25);
+			B2.Size = new Size(80, 30);
 			B2.TabIndex = 2;
 			B2.Text = "いいえ";
 			B2.UseVisualStyleBackColor = true;
@@ -53,9 +53,9 @@ namespace WPS {
 			// B3
 			// 
 			B3.DialogResult = DialogResult.Cancel;
-			B3.Location = new Point(164, 48);
+			B3.Location = new Point(184, 48);
 			B3.Name = "B3";
-			B3.Size = new Size(70, 25);
+			B3.Size = new Size(80, 30);
 			B3.TabIndex = 3;
 			B3.Text = "キャンセル";
 			B3.UseVisualStyleBackColor = true;
@@ -66,7 +66,7 @@ namespace WPS {
 			this.AutoScaleDimensions = new SizeF(8F, 17F);
 			this.AutoScaleMode = AutoScaleMode.Font;
 			this.CancelButton = B3;
-			this.ClientSize = new Size(246, 84);
+			this.ClientSize = new Size(276, 89);
 			this.Controls.Add(B3);
 			this.Controls.Add(B2);
 			this.Controls.Add(B1);
