@@ -9,71 +9,38 @@ namespace WPS
 	/// <summary>
 	/// ListViewItem（Tag に Paper）の列ごとの比較アルゴリズム。列 -1 はシャッフル。
 	/// </summary>
-	public class ListViewItemComparer : IComparer
+	public class ListViewItemComparer : SimpleListViewItemComparer, IComparer
 	{
 		private static Random random = new Random();
 		// シャッフル時の各項目の乱数キー（1回の並べ替えの間は変えない）
 		private Dictionary<object, int> keys = new Dictionary<object, int>();
 
-		public ListViewItemComparer()
+		// 同一カラムならオーダーをトグル（SimpleListViewItemComparer と同じ）。-1 は乱数キーを作り直す
+		public new int Column
 		{
-			Reset();
-		}
-
-		public void Reset()
-		{
-			column = 0;
-			order = SortOrder.None;
-		}
-
-		private int column = 0;
-		public int Column
-		{
-			get { return column; }
+			get { return base.Column; }
 			set {
-				if (column == value) {
-					// 同一カラムの場合は、オーダー状態をトグルする。
-					order = (order == SortOrder.Ascending) ? SortOrder.Descending : SortOrder.Ascending;
-				} else {
-					// 異なるカラムの場合は、昇順からを指定する。
-					order = SortOrder.Ascending;
-				}
-				column = value;
-				if (column == -1) keys.Clear();
+				base.Column = value;
+				if (value == -1) keys.Clear();
 			}
 		}
 
-		// ソートに使用する列を取得または、設定する（desc/ascを無視）
-		public int AbsColumn
-		{
-			get { return column; }
-			set { column = value; }
-		}
-
-		// ソート順を取得または、設定する
-		private SortOrder order = SortOrder.None;
-		public SortOrder Order
-		{
-			get { return order; }
-			set { order = value; }
-		}
-
 		// 列の並び順に要求される比較を実行し、比較した結果の値を返します。
-		public int Compare(object x, object y)
+		public new int Compare(object x, object y)
 		{
-			if (order == SortOrder.None) return 0;
+			if (Order == SortOrder.None) return 0;
 			Paper p1 = (Paper)((ListViewItem)x).Tag;
 			Paper p2 = (Paper)((ListViewItem)y).Tag;
 			// フォルダは常に壁紙より前
 			if (p1.isPaper != p2.isPaper) return p1.isPaper ? 1 : -1;
 
 			int ret;
-			if (column == -1) {
+			if (Column == -1) {
 				ret = Key(x).CompareTo(Key(y));
 			} else if (!p1.isPaper) {
 				ret = WinAPI.StrCmpLogicalW(Utility.FileName(p1.path), Utility.FileName(p2.path));
 			} else {
-				switch ((ColumnType)column)
+				switch ((ColumnType)Column)
 				{
 				case ColumnType.Name:
 					ret = WinAPI.StrCmpLogicalW(Utility.FileName(p1.path), Utility.FileName(p2.path));
@@ -101,7 +68,7 @@ namespace WPS
 					break;
 				}
 			}
-			return (order == SortOrder.Descending) ? -ret : ret;
+			return (Order == SortOrder.Descending) ? -ret : ret;
 		}
 
 		private int Key(object item)
