@@ -74,6 +74,12 @@ namespace WPS.Tests
 				app.Handle(win, "OnListDragDrop", lv, App.Drop(Path.Combine(app.Root, "a.png"), Path.Combine(app.Root, "b.png")));
 				Assert.Equal(3, app.Get(() => lv.CheckedItems.Count));	// 開いたときの選択項目＋ドロップした2枚
 				void Do(CommandType t) => app.Do(() => win.GetType().GetMethod("DoCommand", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(win, new object[] { t, null }));
+				// スキップブロックを挿入（EditSkipBlockWindow で幅を指定）
+				app.Later(() => win.GetType().GetMethod("DoCommand", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(win, new object[] { CommandType.InsertSkipBlock, null }));
+				var sb = app.Dialog<EditSkipBlockWindow>();
+				app.Do(() => App.Field<NumericUpDown>(sb, "N1").Value = 300);
+				app.Click<EditSkipBlockWindow>("B1");
+				Assert.Contains(app.Get(() => lv.Items.Cast<ListViewItem>().Select(i => i.Tag).ToArray()), t => t is SynthesisParameter p && p.width == 300);
 				Do(CommandType.Synthesis2);
 				var pb1 = app.Get(() => App.Field<PictureBox>(win, "PB1"));
 				app.Until(() => pb1.Image != null);
@@ -117,16 +123,19 @@ namespace WPS.Tests
 		public void ControlWindowFollowsMainList()
 		{
 			using (var wm = System.Diagnostics.Process.Start("openbox"))
-			using (var app = new App("a.png", "b.png", "c.png")) {
+			using (var app = new App("a.png", "b.png", "c.png", "sub/d.png")) {
 				try {
 					System.Threading.Thread.Sleep(1000);
+					app.Do(() => app.Win.TV.SelectedNode = app.Win.TV.Nodes[0].Nodes[0]);
+					app.Until(() => app.Win.LV.items.Count == 1);
+					app.Command(CommandType.GoBack);
 					app.Select("a.png");
 					app.Do(() => app.Win.WindowState = FormWindowState.Minimized);
 					var cw = app.Get(() => Application.OpenForms.OfType<ControlWindow>().FirstOrDefault());
 					app.Until(() => (cw = Application.OpenForms.OfType<ControlWindow>().FirstOrDefault()) != null && cw.Visible);
 					var lv = app.Get(() => App.Field<ListViewEx2>(cw, "LV"));
-					Assert.Equal(new[] { "a.png", "b.png", "c.png" }, app.Get(() => lv.Items.Cast<ListViewItem>().Select(i => i.Text).ToArray()));
-					Assert.Equal(0, app.Get(() => lv.SelectedIndices[0]));
+					Assert.Equal(new[] { "sub", "a.png", "b.png", "c.png" }, app.Get(() => lv.Items.Cast<ListViewItem>().Select(i => i.Text).ToArray()));
+					Assert.Equal(1, app.Get(() => lv.SelectedIndices[0]));
 
 					app.Handle(cw, "OnCommandClick", new ToolStripButton { Tag = CommandType.Down }, System.EventArgs.Empty);
 					Assert.Equal("b.png", app.Get(() => app.Win.LV.selectedItem.Text));
@@ -135,6 +144,10 @@ namespace WPS.Tests
 
 					app.Handle(cw, "OnCommandClick", new ToolStripButton { Tag = CommandType.ReturnToOrigin }, System.EventArgs.Empty);
 					Assert.Equal("a.png", app.Get(() => app.Win.LV.selectedItem.Text));
+
+					// 進む：コントロールウィンドウの一覧も従う
+					app.Handle(cw, "OnCommandClick", new ToolStripButton { Tag = CommandType.GoForward }, System.EventArgs.Empty);
+					app.Until(() => lv.Items.Count == 1 && lv.Items[0].Text == "d.png");
 
 					app.Handle(cw, "OnCommandClick", new ToolStripButton { Tag = CommandType.WakeupWindow }, System.EventArgs.Empty);
 					app.Until(() => app.Win.WindowState == FormWindowState.Normal && app.Win.Visible);
