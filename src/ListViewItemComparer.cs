@@ -37,10 +37,9 @@ namespace WPS
 			int ret;
 			if (Column == -1) {
 				ret = Key(x).CompareTo(Key(y));
-			} else if (!p1.isPaper) {
-				ret = WinAPI.StrCmpLogicalW(Utility.FileName(p1.path), Utility.FileName(p2.path));
 			} else {
-				switch ((ColumnType)Column)
+				// フォルダどうしは名前順
+				switch (p1.isPaper ? (ColumnType)Column : ColumnType.Name)
 				{
 				case ColumnType.Name:
 					ret = WinAPI.StrCmpLogicalW(Utility.FileName(p1.path), Utility.FileName(p2.path));

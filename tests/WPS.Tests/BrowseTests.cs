@@ -39,7 +39,7 @@ namespace WPS.Tests
 
 				app.Command(CommandType.CollapseOtherTree);
 				app.Command(CommandType.ExpandAllTree);
-				Assert.True(app.Get(() => app.Win.TV.Nodes[0].Nodes[0].Nodes[0].IsExpanded || app.Win.TV.Nodes[0].Nodes[0].IsExpanded));
+				Assert.True(app.Get(() => app.Win.TV.Nodes[0].Nodes[0].IsExpanded));
 			}
 		}
 

@@ -72,7 +72,7 @@ namespace WPS.Tests
 				app.Command(CommandType.GoForward);
 				Assert.Equal(DispMode.検索, app.Get(() => Preference.nowBrowseData.mode));
 				Assert.False(app.Get(() => h.CanGoForward));
-				Assert.False(app.Get(() => app.Win.LV.ContextMenuStrip != null && FindItem(app.Win, CommandType.GoForward).Enabled));
+				Assert.False(app.Get(() => FindItem(app.Win, CommandType.GoForward).Enabled));
 				Assert.True(app.Get(() => FindItem(app.Win, CommandType.GoBack).Enabled));
 
 				// ドロップダウンから最初のフォルダ（ルート）へ
