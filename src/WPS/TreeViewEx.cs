@@ -290,6 +290,7 @@ namespace WPS
 
         protected override void OnMouseMove(MouseEventArgs e)
         {
+            base.OnMouseMove(e);
             if (Preference.tooltip_enables[0])
             {
                 TreeNode cursorTree = GetNodeAt(e.Location);
@@ -312,6 +313,7 @@ namespace WPS
 
         protected override void OnMouseLeave(EventArgs e)
         {
+            base.OnMouseLeave(e);
             if (Preference.tooltip_enables[0])
             {
                 tooltip.HideToolTip();
@@ -321,6 +323,7 @@ namespace WPS
 
         protected override void OnMouseUp(MouseEventArgs e)
         {
+            base.OnMouseUp(e);
             if (Preference.tooltip_enables[0]&&(tooltip != null)) tooltip.HideToolTip();
         }
 
@@ -618,7 +621,9 @@ namespace WPS
         public void CollapseOtherTree()
         {
             BeginUpdate();
+            Preference.block_event = true;
             CollapseAll();
+            Preference.block_event = false;
             if (Preference.nowBrowseData.mode == DispMode.フォルダ && SelectedNode != null)
             {
                 SelectTreeWithout(Preference.nowBrowseData.arg);

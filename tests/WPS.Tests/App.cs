@@ -73,6 +73,19 @@ namespace WPS.Tests
 			}
 		}
 
+		// xdotool で実際にクリック・キー入力する
+		public void Xdo(string args)
+		{
+			System.Diagnostics.Process.Start("xdotool", args).WaitForExit();
+			Settle();
+		}
+
+		public void ClickAt(Control c, Point p, string button = "1")
+		{
+			Point s = Get(() => { c.FindForm().Activate(); return c.PointToScreen(p); });
+			Xdo($"mousemove {s.X} {s.Y} click {button}");
+		}
+
 		public void Do(Action a) { ui.Invoke(a); }
 		public T Get<T>(Func<T> f) { return (T)ui.Invoke(f); }
 

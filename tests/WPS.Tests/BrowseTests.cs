@@ -13,7 +13,7 @@ namespace WPS.Tests
 			using (var app = new App("y.png", "sub/x.png", "sub/deep/z.png")) {
 				Assert.Equal(new[] { "sub", "y.png" }, app.Names);
 				string sub = Path.Combine(app.Root, "sub");
-				app.Do(() => app.Win.TV.SelectedNode = app.Win.TV.Nodes[0].Nodes[0]);
+				app.ClickAt(app.Win.TV, app.Get(() => app.Win.TV.Nodes[0].Nodes[0].Bounds.Location + new System.Drawing.Size(5, 5)));
 				app.Until(() => app.Win.LV.items.Count == 2 && Preference.nowBrowseData.arg == sub);
 				Assert.Equal(new[] { "deep", "x.png" }, app.Names);
 
@@ -38,6 +38,7 @@ namespace WPS.Tests
 				app.Until(() => app.Win.LV.items.Count == 2);
 
 				app.Command(CommandType.CollapseOtherTree);
+				Assert.Equal(sub, Preference.nowBrowseData.arg);
 				app.Command(CommandType.ExpandAllTree);
 				Assert.True(app.Get(() => app.Win.TV.Nodes[0].Nodes[0].IsExpanded));
 			}
