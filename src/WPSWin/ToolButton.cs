@@ -273,7 +273,7 @@ namespace WPS
 
 		public static ToolStripMenuItem NewToolStripMenuItem(CommandType type,Keys keys,EventHandler xevent)
 		{
-			ToolStripMenuItem mMenu = new ToolStripMenuItem();
+			ToolStripMenuItem mMenu = new ToolStripMenuItemEx();
 			mMenu.Text = Escape(Constants.GetMenuTitle(type));
 			mMenu.ToolTipText = string.Empty;
 			mMenu.ShortcutKeys = keys;
@@ -333,6 +333,24 @@ namespace WPS
 			ContextMenuStrip m = new ContextMenuStrip();
 			m.Items.AddRange(new ToolStripItem[] { NewToolStripMenuItem("コピー",DragDropEffects.Copy,xevent) , NewToolStripMenuItem("移動",DragDropEffects.Move,xevent) , NewToolStripSeparator() ,NewToolStripMenuItem("キャンセル",null,xevent)});
 			return m;
+		}
+	}
+
+	// コンテキストメニューのショートカットキーは，そのメニューを持つコントロール（とその子）にフォーカスがあるときだけ働く
+	// （Windows と同じに．Mono はフォームのどこにフォーカスがあっても最初に登録されたものを実行する）
+	public class ToolStripMenuItemEx : ToolStripMenuItem
+	{
+		protected override bool ProcessCmdKey(ref Message m,Keys keyData)
+		{
+			ToolStripItem top = this;
+			while (top.OwnerItem != null) top = top.OwnerItem;
+			if (top.Owner is ContextMenuStrip cms)
+			{
+				Control c = Control.FromChildHandle(m.HWnd);
+				while (c != null && c.ContextMenuStrip != cms) c = c.Parent;
+				if (c == null) return false;
+			}
+			return base.ProcessCmdKey(ref m,keyData);
 		}
 	}
 

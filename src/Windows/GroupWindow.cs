@@ -246,6 +246,7 @@ namespace WPS
 				// グループ：複製
 				case CommandType.DuplicateGroup:
 					hasEdited1 = true;
+					SavePrevPaperGroup();
 					enable_msg = SelectSingleListItemVisible1(InsertListItem(new PaperGroup((PaperGroup)(FirstSelectedItem1.Tag))));
 					listview2.Focus();
 					break;

@@ -63,6 +63,30 @@ namespace WPS.Tests
 			}
 		}
 
+		// 13: 編集直後の複製は編集を含む．壁紙リストの Delete・Ctrl+Z はグループでなく壁紙に働く（xdotool でキー入力）
+		[Fact]
+		public void GroupWindowDuplicateAndPaperListKeys()
+		{
+			using (var app = new App("a.png", "b.png")) {
+				var win = OpenGroupWindow(app, "x");
+				var lv1 = app.Get(() => App.Field<ListView>(win, "listview1"));
+				var lv2 = app.Get(() => App.Field<ListView>(win, "listview2"));
+				app.Do(() => { win.Activate(); lv1.Focus(); });
+				app.Xdo("key ctrl+d");
+				Assert.Equal(2, app.Get(() => lv1.Items.Count));
+				Assert.Equal(new[] { "b.png", "a.png" }, app.Get(() => ((PaperGroup)lv1.SelectedItems[0].Tag).paths.Select(Path.GetFileName).ToArray()));
+				app.Do(() => { lv2.Focus(); foreach (ListViewItem i in lv2.Items) i.Selected = true; });
+				app.Xdo("key Delete");
+				Assert.Equal(0, app.Get(() => lv2.Items.Count));
+				Assert.Equal(2, app.Get(() => lv1.Items.Count));
+				app.Xdo("key ctrl+z");
+				Assert.Equal(2, app.Get(() => lv2.Items.Count));
+				app.Do(() => lv1.Focus());
+				app.Xdo("key Delete");
+				Assert.Equal(1, app.Get(() => lv1.Items.Count));
+			}
+		}
+
 		// 14: チェックした壁紙を合成して壁紙表示，フォルダに保存して表示
 		[Fact]
 		public void SynthesisComposesShowsAndSaves()
