@@ -97,6 +97,10 @@ namespace WPS
 			mLV.BlockSelectTree(true); // ツリー選択を抑制
 
 			Preference.autoFocus = false; // フォーカスをとらせない
+			// Mono は行を ListView の中の別のウィンドウに描くので，ListView の親の上で行に重ねる
+			this.Location = mLV.Parent.PointToClient(mLV.PointToScreen(this.Location));
+			this.Parent = mLV.Parent;
+			this.BringToFront();
 			this.Show();
 			this.Focus(); // フォーカスを取る
 		}

@@ -23,7 +23,21 @@ namespace WPS.Tests
 
 				app.Select("a.png");
 				app.Paper("a.png").count = 3;
-				app.Edit(CommandType.Rename, "b.png");
+				// F2 で名前の上に編集ボックスが見え（黒い文字），名前が選ばれ，入力と Enter で変わる
+				app.Do(() => app.Win.LV.Focus());
+				app.ClickAt(app.Win.LV, app.Get(() => app.Win.LV.selectedItem.Bounds.Location + new System.Drawing.Size(40, 5)));
+				app.Xdo("key F2");
+				var rtb2 = app.Get(() => App.Field<RenameTextBox>(app.Win.LV, "rtb"));
+				Assert.Equal("a", app.Get(() => rtb2.SelectedText));
+				var r = app.Get(() => rtb2.RectangleToScreen(rtb2.ClientRectangle));
+				using (var shot = new System.Drawing.Bitmap(r.Width, r.Height)) {
+					using (var g = System.Drawing.Graphics.FromImage(shot)) g.CopyFromScreen(r.Location, System.Drawing.Point.Empty, r.Size);
+					int dark = 0;
+					for (int x = 0; x < r.Width; x++) for (int y = 0; y < r.Height; y++) { var c = shot.GetPixel(x, y); if (System.Math.Max(c.R, System.Math.Max(c.G, c.B)) < 60) dark++; }
+					Assert.True(dark > 10, "編集ボックスが見えない");
+				}
+				app.Xdo("type b");
+				app.Xdo("key Return");
 				Assert.True(File.Exists(Path.Combine(app.Root, "b.png")));
 				Assert.Equal(3, app.Paper("b.png").count);
 				Assert.Equal(new[] { "fold", "b.png" }, app.Names);
