@@ -103,7 +103,7 @@ namespace WPS {
             B1.DialogResult = DialogResult.OK;
             B1.Location = new Point(50, 46);
             B1.Name = "B1";
-            B1.Size = new Size(55, 25);
+            B1.Size = new Size(55, 30);
             B1.TabIndex = 3;
             B1.Text = "設定";
             B1.UseVisualStyleBackColor = true;
@@ -114,7 +114,7 @@ namespace WPS {
             B2.DialogResult = DialogResult.Cancel;
             B2.Location = new Point(107, 46);
             B2.Name = "B2";
-            B2.Size = new Size(55, 25);
+            B2.Size = new Size(55, 30);
             B2.TabIndex = 4;
             B2.Text = "中止";
             B2.UseVisualStyleBackColor = true;
@@ -126,7 +126,7 @@ namespace WPS {
             this.AutoScaleDimensions = new SizeF(8F, 17F);
             this.AutoScaleMode = AutoScaleMode.Font;
             this.CancelButton = B2;
-            this.ClientSize = new Size(174, 82);
+            this.ClientSize = new Size(174, 87);
             this.Controls.Add(B2);
             this.Controls.Add(B1);
             this.Controls.Add(L1);

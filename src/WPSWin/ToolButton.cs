@@ -161,6 +161,7 @@ namespace WPS
 			mBox.Margin = new Padding(0,0,2,0);
 			mBox.ToolTipText = Constants.GetMenuTitle(type);
 			mBox.Width = width;
+			mBox.Control.MinimumSize = new Size(width,0); // Mono は AutoSize = false でも中のコントロールの幅で並べる
 			mBox.Tag = type;
 			if (xevent != null) mBox.TextChanged += xevent;
 			return mBox;
@@ -248,6 +249,7 @@ namespace WPS
 			mBox.AutoSize = false;
 			mBox.NumericUpDown.TextAlign = HorizontalAlignment.Center;
 			mBox.Width = width;
+			mBox.Control.MinimumSize = new Size(width,0); // Mono は AutoSize = false でも中のコントロールの幅で並べる
 			mBox.Margin = new Padding(0,0,2,0);
 			mBox.Maximum = max;
 			mBox.Minimum = min;
@@ -361,6 +363,8 @@ namespace WPS
 		public ToolStripNumericUpDown() : base(new NumericUpDown())
 		{
 			NumericUpDown.KeyDown += OnNumKeyDown;
+			// Mono：入力欄が上下ボタンの下まで広がらないように，入力欄を手前に置く
+			foreach (Control c in NumericUpDown.Controls) if (c is TextBox) c.BringToFront();
 		}
 
 		public NumericUpDown NumericUpDown { get { return (NumericUpDown)Control; } }

@@ -16,7 +16,11 @@ namespace WPS.Tests
 			using (var app = new App("a.png", "b.png")) {
 				app.Select("a.png");
 				var box = app.Get(() => App.Field<ToolStripTextBox>(app.Win, "PeriodBox"));
-				app.Do(() => box.Text = "5s");
+				// 周期の欄をクリックして入力する
+				app.ClickAt(box.Control, app.Get(() => new System.Drawing.Point(box.Control.Width / 2, box.Control.Height / 2)));
+				app.Xdo("key ctrl+a");
+				app.Xdo("type 5s");
+				Assert.Equal("5s", app.Get(() => box.Text));
 				app.Command(CommandType.ToggleTimer);
 				Assert.Equal("タイマー表示", app.Get(() => App.Field<ToolStripStatusLabel>(app.Win, "STAT").Text));
 				Assert.Equal(1, app.Paper("a.png").count);
