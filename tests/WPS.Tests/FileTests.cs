@@ -125,10 +125,15 @@ namespace WPS.Tests
 				app.Click<ConfirmWindow>("B4");	// 中止
 				Assert.True(File.Exists(Src("a.png")));
 
+				// 上書き：上書きされた方の記録は消え，移動した画像は記録を保つ
 				App.MakeImage(Src("b.png"), 10, 10);
+				string db = Path.Combine(dst, "b.png");
+				app.Do(() => { Preference.db_papers.Find(p => p.path == Src("b.png")).count = 3; Preference.db_papers.Add(new Paper(db) { count = 7 }); });
 				app.Later(() => app.Win.LV.MoveCopyFiles(dst, new[] { Src("b.png") }, DragDropEffects.Move));
 				app.Click<ConfirmWindow>("B1");	// 上書き
 				app.Until(() => !File.Exists(Src("b.png")));
+				app.Settle();
+				Assert.Equal(new[] { 3 }, app.Get(() => Preference.db_papers.FindAll(p => p.path == db).ConvertAll(p => p.count).ToArray()));
 				using (var img = System.Drawing.Image.FromFile(Path.Combine(dst, "b.png"))) Assert.Equal(10, img.Width);
 				Assert.True(File.Exists(Path.Combine(app.Dir, "share", "Trash", "files", "b.png")));
 

@@ -363,7 +363,7 @@ namespace WPS
                 if (p.Option == MoveCopyOption.OverWrite)
                 {
                     string path = p.NewPath;
-                    Preference.db_papers.RemoveAll(x => x.path == path);
+                    Preference.db_papers.RemoveAll(x => x.path == path || x.path.StartsWith(path + Path.DirectorySeparatorChar));
                     theSB.Append(p.NewPath + "\0");
                 }
             }
@@ -381,6 +381,16 @@ namespace WPS
             foreach (MoveCopyParameter p in mcps)
             {
                 DispMessage($"{action}中　{++index} / {mcps.Count}");
+
+                // 置換する場合は落とす（移動する項目のパスを置き換える前に）
+                if (p.Option == MoveCopyOption.OverWrite)
+                {
+                    string path = p.NewPath;
+                    RemoveCache(path);
+                    items.RemoveAll(x => Item2Paper(x).path == path);
+                    VirtualListSize = items.Count;
+                    Preference.db_papers.RemoveAll(x => x.path == path);
+                }
 
                 // 移動直前にデータベースを更新しないと落ちることがあるので
                 if (effect == DragDropEffects.Move && p.InRoot)
@@ -422,15 +432,6 @@ namespace WPS
                             FileSystem.CopyFile(p.oldPath, p.NewPath, true);
                         }
                     });
-
-                    // 置換する場合は落とす
-                    if (p.Option == MoveCopyOption.OverWrite)
-                    {
-                        string path = p.NewPath;
-                        RemoveCache(path);
-                        items.RemoveAll(x => Item2Paper(x).path == path);
-                        Preference.db_papers.RemoveAll(x => x.path == path);
-                    }
                 }
 
                 selected_paths.Add(p.NewPath);
