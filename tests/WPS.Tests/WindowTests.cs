@@ -173,8 +173,21 @@ namespace WPS.Tests
 					app.Handle(cw, "OnCommandClick", new ToolStripButton { Tag = CommandType.GoForward }, System.EventArgs.Empty);
 					app.Until(() => lv.Items.Count == 1 && lv.Items[0].Text == "d.png");
 
+					// ステータスバーのクリックでリストを隠し，もう一度で元の高さに戻る
+					var ss = app.Get(() => App.Field<StatusStrip>(cw, "SS"));
+					int h = app.Get(() => cw.Height);
+					app.ClickAt(ss, new System.Drawing.Point(20, 10));
+					app.Until(() => cw.Height == Preference.cwin_h2);
+					app.ClickAt(ss, new System.Drawing.Point(20, 10));
+					app.Until(() => cw.Height == h);
+
 					app.Handle(cw, "OnCommandClick", new ToolStripButton { Tag = CommandType.WakeupWindow }, System.EventArgs.Empty);
 					app.Until(() => app.Win.WindowState == FormWindowState.Normal && app.Win.Visible);
+					Assert.False(app.Get(() => cw.Visible));
+					System.Threading.Thread.Sleep(Preference.timer_delay + 200);	// 前面に出す遅延タイマーを待つ
+					app.Do(() => app.Win.WindowState = FormWindowState.Minimized);
+					app.Until(() => cw.Visible);
+					System.Threading.Thread.Sleep(Preference.timer_delay + 200);
 				} finally {
 					wm.Kill();
 				}

@@ -871,6 +871,7 @@ namespace WPS
                         Preference.cwin_show = ContWin != null && ContWin.Visible;
                         Show();
                         WindowState = saveWindowState;
+                        OnWindowResize(this, EventArgs.Empty); // Mono では Resize が来ないので，戻したときの処理をここで
                     }
                     else
                     {
