@@ -121,6 +121,12 @@ namespace WPS.Tests
 
 				app.Command(CommandType.ChangeListStyle);
 				Assert.Equal(View.LargeIcon, app.Get(() => app.Win.LV.View));
+				// 隣り合うサムネイルの枠は重ならず，描く画像と見出しが収まる
+				var r0 = app.Get(() => app.Win.LV.Items[0].Bounds);
+				var r1 = app.Get(() => app.Win.LV.Items[1].Bounds);
+				Assert.False(r0.IntersectsWith(r1));
+				Assert.True(r0.Width >= ListViewEx.OFFX + Preference.list_tb_image);
+				Assert.True(r0.Height >= Preference.list_tb_image + 10 + ListViewEx.OFFC + Preference.list_tb_caption);
 				app.Command(CommandType.ChangeListStyle);
 				Assert.Equal(View.Details, app.Get(() => app.Win.LV.View));
 				app.Command(CommandType.SelectAll);

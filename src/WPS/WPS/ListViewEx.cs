@@ -45,8 +45,9 @@ namespace WPS
         private ListViewItem prevItem;
         private int prevColumn;
 
-        private const int ADJX = 68;
-        private const int ADJY = 27;
+        // 大きいアイコンの周りに ListView が足す間隔（Windows．Mono はアイコンの幅+4，高さ+ラベル分しか足さない）
+        private static readonly int ADJX = Type.GetType("Mono.Runtime") == null ? 68 : 4;
+        private static readonly int ADJY = Type.GetType("Mono.Runtime") == null ? 27 : 19;
 
         public const int OFFX = 5;
         public const int OFFY = 5;
