@@ -390,7 +390,6 @@ namespace WPS
                     RemoveCache(path);
                     items.RemoveAll(x => Item2Paper(x).path == path);
                     VirtualListSize = items.Count;
-                    Preference.db_papers.RemoveAll(x => x.path == path);
                 }
 
                 // 移動直前にデータベースを更新しないと落ちることがあるので
