@@ -114,6 +114,29 @@ namespace WPS.Tests
 			}
 		}
 
+		// 6: Ctrl+クリックで選んだ2項目の一方をツリーのフォルダへ実際にドラッグすると，両方が移動する
+		[Fact]
+		public void DragOfSelectedItemsMovesAll()
+		{
+			using (var app = new App("a.png", "b.png", "c.png", "dst/x.png")) {
+				var lv = app.Win.LV;
+				System.Drawing.Point Row(string n) => app.Get(() => lv.GetItemRect(lv.items.FindIndex(i => i.Text == n)).Location + new System.Drawing.Size(20, 5));
+				app.ClickAt(lv, Row("a.png"));
+				app.Xdo("keydown ctrl");
+				app.ClickAt(lv, Row("b.png"));
+				app.Xdo("keyup ctrl");
+				var f = app.Get(() => lv.PointToScreen(Row("b.png")));
+				var t = app.Get(() => app.Win.TV.PointToScreen(app.Win.TV.Nodes[0].Nodes[0].Bounds.Location + new System.Drawing.Size(5, 5)));
+				app.Xdo($"mousemove {f.X} {f.Y} mousedown 1 sleep 0.3 mousemove {f.X - 30} {f.Y} sleep 0.2 mousemove {t.X + 30} {t.Y} sleep 0.2 mousemove {t.X} {t.Y} sleep 0.5 mouseup 1");
+				string dst = Path.Combine(app.Root, "dst");
+				app.Until(() => File.Exists(Path.Combine(dst, "b.png")));
+				app.Settle();
+				Assert.True(File.Exists(Path.Combine(dst, "a.png")), "選んだもう一方が移動しない");
+				Assert.Equal(Path.Combine(dst, "a.png"), app.Paper("a.png").path);
+				Assert.True(File.Exists(Path.Combine(app.Root, "c.png")));
+			}
+		}
+
 		// 6: 同じ名前があるときの確認：上書き・名前を変更・スキップ・中止
 		[Fact]
 		public void ConflictDialogChoices()

@@ -34,6 +34,7 @@ namespace WPS
         private ContextMenuStrip dragMenu;
         private DragListItemTracker tracker;
         private int clicks;
+        private int[] dragSelects;
 
         private Task task;
         private CancellationTokenSource cts;
@@ -194,6 +195,9 @@ namespace WPS
         //==== D&D処理 ===============================================================================
         protected override void OnItemDrag(ItemDragEventArgs e)
         {
+            //Monoはマウスダウンで選択を1つにするので、押した時の選択に戻す
+            if (dragSelects != null && Array.IndexOf(dragSelects, ((ListViewItem)e.Item).Index) >= 0)
+                foreach (int index in dragSelects) SelectedIndices.Add(index);
             if(IsSelected)
             {
                 Point offset = View == View.Details 
@@ -522,6 +526,8 @@ namespace WPS
         protected override void OnMouseDown(MouseEventArgs e)
         {
             clicks = e.Clicks;
+            ListViewItem item = e.Button == MouseButtons.Left && ModifierKeys == Keys.None ? GetItemAt(e.X, e.Y) : null;
+            dragSelects = item != null && SelectedIndices.Contains(item.Index) ? SelectedIndices.Cast<int>().ToArray() : null;
         }
 
         protected override void OnMouseUp(MouseEventArgs e)
