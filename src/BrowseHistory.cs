@@ -93,7 +93,7 @@ namespace WPS
 		public void ReplaceBrowseData(string oldPath, string newPath)
 		{
 			foreach (BrowseData d in hList) {
-				if (d.mode == DispMode.フォルダ) d.arg = d.arg.Replace(oldPath, newPath);
+				if (d.mode == DispMode.フォルダ) d.arg = Utility.ReplacePath(d.arg, oldPath, newPath);
 				if (d.selects != null) Utility.ReplaceStringArray(d.selects, oldPath, newPath);
 			}
 		}
@@ -103,11 +103,11 @@ namespace WPS
 		{
 			for (int i = hList.Count - 1; i >= 0; i--) {
 				BrowseData d = hList[i];
-				if (d.mode == DispMode.フォルダ && d.arg.Contains(path)) {
+				if (d.mode == DispMode.フォルダ && Utility.IsUnder(d.arg, path)) {
 					hList.RemoveAt(i);
 					if (i < selected) selected--;
 				} else if (d.selects != null) {
-					d.selects = Array.FindAll(d.selects, s => !s.Contains(path));
+					d.selects = Array.FindAll(d.selects, s => !Utility.IsUnder(s, path));
 				}
 			}
 			if (selected > hList.Count) selected = hList.Count;

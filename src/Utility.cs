@@ -159,9 +159,9 @@ namespace WPS
 
         public static void ReplacePaparsInfo1(string oldPath, string newPath)
         {
-            Preference.db_papers.ForEach(p => p.path = p.path.Replace(oldPath, newPath));
+            Preference.db_papers.ForEach(p => p.path = ReplacePath(p.path, oldPath, newPath));
             foreach (PaperGroup pg in Preference.pgroups) {
-                for (int i = 0; i < pg.paths.Count; i++) pg.paths[i] = pg.paths[i].Replace(oldPath, newPath);
+                for (int i = 0; i < pg.paths.Count; i++) pg.paths[i] = ReplacePath(pg.paths[i], oldPath, newPath);
             }
         }
 
@@ -169,22 +169,34 @@ namespace WPS
         {
             mWin.bHistory.ReplaceBrowseData(oldPath, newPath);
             if (Preference.homeBrowseData != null) {
-                if (Preference.homeBrowseData.mode == DispMode.フォルダ) Preference.homeBrowseData.arg = Preference.homeBrowseData.arg.Replace(oldPath, newPath);
+                if (Preference.homeBrowseData.mode == DispMode.フォルダ) Preference.homeBrowseData.arg = ReplacePath(Preference.homeBrowseData.arg, oldPath, newPath);
                 if (Preference.homeBrowseData.selects != null && Preference.homeBrowseData.selects.Length > 0) ReplaceStringArray(Preference.homeBrowseData.selects, oldPath, newPath);
             }
         }
 
         public static void RemoveAllPaparsInfo(string path)
         {
-            Preference.db_papers.RemoveAll(p => p.path.Contains(path));
-            foreach (PaperGroup pg in Preference.pgroups) pg.paths.RemoveAll(p => p.Contains(path));
+            Preference.db_papers.RemoveAll(p => IsUnder(p.path, path));
+            foreach (PaperGroup pg in Preference.pgroups) pg.paths.RemoveAll(p => IsUnder(p, path));
             mWin.bHistory.RemoveAllBrowseData(path);
-            if (Preference.homeBrowseData != null && Preference.homeBrowseData.selects != null && Preference.homeBrowseData.selects.Length > 0 && Preference.homeBrowseData.selects[0].Contains(path)) Preference.homeBrowseData = null;
+            if (Preference.homeBrowseData != null && Preference.homeBrowseData.selects != null && Preference.homeBrowseData.selects.Length > 0 && IsUnder(Preference.homeBrowseData.selects[0], path)) Preference.homeBrowseData = null;
         }
 
         public static void ReplaceStringArray(string[] p, string oldPath, string newPath)
         {
-            for (int i = 0; i < p.Length; i++) p[i] = p[i].Replace(oldPath, newPath);
+            for (int i = 0; i < p.Length; i++) p[i] = ReplacePath(p[i], oldPath, newPath);
+        }
+
+        // path が dir そのものか，その下にあるか
+        public static bool IsUnder(string path, string dir)
+        {
+            return ( path == dir || path.StartsWith(dir + Path.DirectorySeparatorChar) );
+        }
+
+        // dir の下にある path の先頭の dir を neo に替える
+        public static string ReplacePath(string path, string dir, string neo)
+        {
+            return ( IsUnder(path, dir) ? neo + path.Substring(dir.Length) : path );
         }
 
         public static string FileErrorMessage(string path, string verb)
@@ -360,7 +372,9 @@ namespace WPS
                     image = dllImage.GetPicture(path);
                 } else {
                     using (var fs = new FileStream(path, FileMode.Open, FileAccess.Read)) {
-                        image = Image.FromStream(fs);
+                        var ms = new MemoryStream(); // 画像が生きている間，ストリームも要る
+                        fs.CopyTo(ms);
+                        image = Image.FromStream(ms);
                     }
                 }
             } catch {
@@ -371,14 +385,14 @@ namespace WPS
 
         public static string MyOpenFileDialog(string filter)
         {
-            var ofd = new OpenFileDialog() { Filter = filter };
-            return ( ofd.ShowDialog() == DialogResult.OK ? ofd.FileName : null );
+            using (var ofd = new OpenFileDialog() { Filter = filter })
+                return ( ofd.ShowDialog() == DialogResult.OK ? ofd.FileName : null );
         }
 
         public static string MySaveFileDialog(string name, string directory, string filter)
         {
-            var sfd = new SaveFileDialog() { FileName = name, InitialDirectory = directory, Filter = filter };
-            return ( sfd.ShowDialog() == DialogResult.OK ? sfd.FileName : null );
+            using (var sfd = new SaveFileDialog() { FileName = name, InitialDirectory = directory, Filter = filter })
+                return ( sfd.ShowDialog() == DialogResult.OK ? sfd.FileName : null );
         }
     }
 }

@@ -116,10 +116,12 @@ namespace WPS
                 if (hWnd != IntPtr.Zero) {
                     int pID;
                     GetWindowThreadProcessId(hWnd, out pID);
-                    if (pID != myProc.Id && Process.GetProcessById(pID).ProcessName.Equals(myProc.ProcessName) && GetProp(hWnd, Preference.userDirPath) != 0) {
-                        thePtr = hWnd;
-                        i = 0;
-                    }
+                    try {
+                        if (pID != myProc.Id && Process.GetProcessById(pID).ProcessName.Equals(myProc.ProcessName) && GetProp(hWnd, Preference.userDirPath) != 0) {
+                            thePtr = hWnd;
+                            i = 0;
+                        }
+                    } catch (ArgumentException) {} // 調べる間に終わったプロセス
                 }
                 return ( i );
             }, 0);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows.Forms;
 using System.Xml;
 using System.IO;
@@ -241,7 +242,7 @@ private static string papergroupsPath; //グループに登録した画像の情
 		/// <param name="path">絶対パス</param>
 		/// <returns>ユーザーフォルダ以下の相対パス。該当しない時は引数 path を返す。</returns>
 		public static string GetUserRelativePath(string path) {
-			return path.StartsWith(userDirPath) ? path.Substring(userDirPath.Length+1) : path;
+			return path.StartsWith(userDirPath + Path.DirectorySeparatorChar) ? path.Substring(userDirPath.Length+1) : path;
 		}
 
 		public static string GetDisplayRelativePath(string path) {
@@ -525,6 +526,7 @@ private static string papergroupsPath; //グループに登録した画像の情
 						if (sr.ReadLine() == "[WPS_PAPERS_1]") {
 							while ((str = sr.ReadLine()) != null) {
 								array = Unpack(str);
+								if (array.Length > 7) array = new[]{ str.Substring(0, str.Length - string.Join(";", array, array.Length - 6, 6).Length - 1) }.Concat(array.Skip(array.Length - 6)).ToArray(); //パスに ; や , があったらつなぎ直す
 								if (array.Length == 7) {
 									if (array[0].StartsWith(">")) { //> は直前の行と同じ親フォルダという印
 										array[0] = array[0].Replace(">", subText);
@@ -976,11 +978,11 @@ private static string papergroupsPath; //グループに登録した画像の情
 
 		//---------- 以下雑用関数 ----------
 		//"6"とか"0a"もいけるように
-		//色名と区別するため、先頭が16進数字で始まる時だけ # を補う
+		//色名と区別するため、16進数字だけの時だけ # を補う
 		private static bool GetColor(ref Color val, string inText) {
 			bool success = false;
 			try {
-				if (!inText.StartsWith("#") && Regex.IsMatch(inText, "^[0-9a-f]{3,6}", RegexOptions.IgnoreCase)) inText="#"+inText;
+				if (!inText.StartsWith("#") && Regex.IsMatch(inText, "^[0-9a-f]{3,6}$", RegexOptions.IgnoreCase)) inText="#"+inText;
 				val = ColorTranslator.FromHtml(inText);
 				success = true;
 			} catch {}

@@ -250,10 +250,11 @@ namespace WPS
                     }
                     else
                     {
+                        try { Directory.Move(old, neo); }
+                        catch { DispError(Utility.FileErrorMessage(old, "リネームできません")); return; }
                         if (old == Preference.path_root) Preference.path_root = neo;
-                        Preference.nowBrowseData.arg = Preference.nowBrowseData.arg.Replace(old, neo);
+                        Preference.nowBrowseData.arg = Utility.ReplacePath(Preference.nowBrowseData.arg, old, neo);
                         Utility.ReplaceStringArray(Preference.nowBrowseData.selects, old, neo);
-                        Directory.Move(old, neo);
                         Utility.ReplacePaparsInfo(old, neo);
                         e.Node.Text = e.Label;
                         RenameTree(e.Node, old, neo);

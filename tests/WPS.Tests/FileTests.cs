@@ -53,6 +53,14 @@ namespace WPS.Tests
 				app.Raise(app.Win.TV, "OnAfterLabelEdit", new NodeLabelEditEventArgs(node, "fold2"));
 				Assert.True(Directory.Exists(Path.Combine(app.Root, "fold2")));
 				Assert.Equal(Path.Combine(app.Root, "fold2"), app.Get(() => (string)node.Tag));
+
+				// 外で消されたフォルダの名前の変更：エラーを表示し，何も書き換えない
+				string arg = app.Get(() => Preference.nowBrowseData.arg);
+				Directory.Delete(Path.Combine(app.Root, "fold2"));
+				app.Raise(app.Win.TV, "OnAfterLabelEdit", new NodeLabelEditEventArgs(node, "fold3"));
+				Assert.Contains("リネームできません", app.Status);
+				Assert.Equal(arg, app.Get(() => Preference.nowBrowseData.arg));
+				Assert.Equal(Path.Combine(app.Root, "fold2"), app.Get(() => (string)node.Tag));
 			}
 		}
 

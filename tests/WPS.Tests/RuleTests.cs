@@ -57,15 +57,15 @@ namespace WPS.Tests
 			Assert.Equal(-c.Compare(p1, p2), c.Compare(p2, p1));
 		}
 
-		// 名前の変更・削除に履歴が従う
+		// 名前の変更・削除に履歴が従う（名前の先頭が同じ隣のフォルダはそのまま）
 		[Fact]
 		public void HistoryFollowsRenameAndDelete()
 		{
-			using (var app = new App("one/a.png", "two/b.png")) {
+			using (var app = new App("one/a.png", "two/b.png", "onefold/c.png", "twofold/d.png")) {
 				string one = Path.Combine(app.Root, "one");
 				app.Do(() => app.Win.TV.SelectedNode = app.Win.TV.Nodes[0].Nodes[0]);
 				app.Until(() => Preference.nowBrowseData.arg == one);
-				app.Do(() => app.Win.TV.SelectedNode = app.Win.TV.Nodes[0].Nodes[1]);
+				app.Do(() => app.Win.TV.SelectedNode = app.Win.TV.Nodes[0].Nodes[2]);
 				app.Until(() => Preference.nowBrowseData.arg != one);
 				var node = app.Get(() => app.Win.TV.Nodes[0].Nodes[0]);
 				app.Do(() => { app.Win.TV.SelectedNode = node; app.Win.TV.Focus(); });
@@ -75,11 +75,13 @@ namespace WPS.Tests
 				app.Command(CommandType.GoBack);
 				Assert.Equal(Path.Combine(app.Root, "uno"), app.Get(() => Preference.nowBrowseData.arg));
 				Assert.Equal(new[] { "a.png" }, app.Names);
+				Assert.Equal(Path.Combine(app.Root, "onefold", "c.png"), app.Paper("c.png").path);
 
 				string two = Path.Combine(app.Root, "two");
 				Assert.Contains(app.Get(() => app.Win.bHistory.hList), d => d.arg == two);
 				app.Do(() => Utility.RemoveAllPaparsInfo(two));
-				Assert.DoesNotContain(app.Get(() => app.Win.bHistory.hList), d => d.arg == two || d.arg.Contains("one"));
+				Assert.DoesNotContain(app.Get(() => app.Win.bHistory.hList), d => d.arg == two || d.arg == one);
+				Assert.NotNull(app.Paper("d.png"));
 			}
 		}
 	}

@@ -106,12 +106,13 @@ namespace WPS.Tests
 		{
 			string name = "test" + Guid.NewGuid().ToString("N").Substring(0, 8);
 			string dir;
-			using (var app = new App(name, new[] { "sub/a.png", "b.png" }) { Keep = true }) {
+			using (var app = new App(name, new[] { "sub/a.png", "b.png", "c, d;e.png" }) { Keep = true }) {
 				dir = app.Dir;
 				app.Do(() => app.Win.TV.SelectedNode = app.Win.TV.Nodes[0].Nodes[0]);
 				app.Until(() => app.Win.LV.items.Count == 1);
 				app.Select("a.png");
 				app.Command(CommandType.ShowPaper);
+				app.Paper("c, d;e.png").count = 2;
 				app.Do(() => Preference.pgroups.Add(new PaperGroup("g1", "") { paths = { Path.Combine(app.Root, "sub", "a.png") } }));
 				app.Do(() => Preference.edit_pgroups = true);
 				app.Command(CommandType.ExitApp);
@@ -124,6 +125,7 @@ namespace WPS.Tests
 				Assert.Equal(Path.Combine(app.Root, "sub"), app.Get(() => Preference.nowBrowseData.arg));
 				Assert.Equal("a.png", app.Get(() => app.Win.LV.selectedItem.Text));
 				Assert.Equal(1, app.Paper("a.png").count);
+				Assert.Equal(2, app.Paper("c, d;e.png").count);
 				Assert.Equal("g1", app.Get(() => Preference.pgroups[0].title));
 				app.Keep = true;
 			}

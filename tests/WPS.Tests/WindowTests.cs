@@ -147,7 +147,7 @@ namespace WPS.Tests
 		public void ControlWindowFollowsMainList()
 		{
 			using (var wm = System.Diagnostics.Process.Start("openbox"))
-			using (var app = new App("a.png", "b.png", "c.png", "sub/d.png")) {
+			using (var app = new App("a.png", "b.png", "c.png", "sub/d.png", "subway/e.png")) {
 				try {
 					System.Threading.Thread.Sleep(1000);
 					app.Do(() => app.Win.TV.SelectedNode = app.Win.TV.Nodes[0].Nodes[0]);
@@ -158,8 +158,8 @@ namespace WPS.Tests
 					var cw = app.Get(() => Application.OpenForms.OfType<ControlWindow>().FirstOrDefault());
 					app.Until(() => (cw = Application.OpenForms.OfType<ControlWindow>().FirstOrDefault()) != null && cw.Visible);
 					var lv = app.Get(() => App.Field<ListViewEx2>(cw, "LV"));
-					Assert.Equal(new[] { "sub", "a.png", "b.png", "c.png" }, app.Get(() => lv.Items.Cast<ListViewItem>().Select(i => i.Text).ToArray()));
-					Assert.Equal(1, app.Get(() => lv.SelectedIndices[0]));
+					Assert.Equal(new[] { "sub", "subway", "a.png", "b.png", "c.png" }, app.Get(() => lv.Items.Cast<ListViewItem>().Select(i => i.Text).ToArray()));
+					Assert.Equal(2, app.Get(() => lv.SelectedIndices[0]));
 
 					app.Handle(cw, "OnCommandClick", new ToolStripButton { Tag = CommandType.Down }, System.EventArgs.Empty);
 					Assert.Equal("b.png", app.Get(() => app.Win.LV.selectedItem.Text));
@@ -172,6 +172,14 @@ namespace WPS.Tests
 					// 進む：コントロールウィンドウの一覧も従う
 					app.Handle(cw, "OnCommandClick", new ToolStripButton { Tag = CommandType.GoForward }, System.EventArgs.Empty);
 					app.Until(() => lv.Items.Count == 1 && lv.Items[0].Text == "d.png");
+
+					// 隣のフォルダへの移動：フォルダ sub から上へは sub の壁紙（名前の先頭が同じ subway でなく）
+					app.Handle(cw, "OnCommandClick", new ToolStripButton { Tag = CommandType.GoBack }, System.EventArgs.Empty);
+					app.Until(() => lv.Items.Count == 5);
+					app.Do(() => { Preference.cwin_move_neighbor = true; cw.SelectListItem(0); });
+					app.Handle(cw, "OnCommandClick", new ToolStripButton { Tag = CommandType.Up }, System.EventArgs.Empty);
+					app.Until(() => Preference.nowBrowseData.arg != app.Root);
+					Assert.Equal(Path.Combine(app.Root, "sub"), app.Get(() => Preference.nowBrowseData.arg));
 
 					// ステータスバーのクリックでリストを隠し，もう一度で元の高さに戻る
 					var ss = app.Get(() => App.Field<StatusStrip>(cw, "SS"));

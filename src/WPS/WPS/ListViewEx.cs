@@ -1073,14 +1073,23 @@ namespace WPS
                             else
                             {
                                 // 壁紙データまたはフォルダー名の変更
-                                if (SelectIsPaper)
+                                try
                                 {
-                                    System.IO.File.Move(oldName, newName);
+                                    if (SelectIsPaper)
+                                    {
+                                        System.IO.File.Move(oldName, newName);
+                                    }
+                                    else
+                                    {
+                                        System.IO.Directory.Move(oldName, newName);
+                                        RenameTree(oldName, newName);
+                                    }
                                 }
-                                else
+                                catch
                                 {
-                                    System.IO.Directory.Move(oldName, newName);
-                                    RenameTree(oldName, newName);
+                                    DispError(Utility.FileErrorMessage(oldName, "リネームできません"));
+                                    ret = false;
+                                    break;
                                 }
 
                                 // 変更された場合のみ変更の対応を行う
@@ -1138,7 +1147,7 @@ namespace WPS
             foreach (ListViewItem item in items)
             {
                 paper = Item2Paper(item);
-                if(!paper.isPaper) paper.path = paper.path.Replace(oldPath, newPath);
+                if(!paper.isPaper) paper.path = Utility.ReplacePath(paper.path, oldPath, newPath);
                 SetParent(item, paper);
             }
         }
