@@ -44,6 +44,7 @@ namespace WPS {
 		}
 
 		public void SetupBrush() {           // 色変更時は他のトラッカーの背景ブラシの色も見る必要がある
+			brush?.Dispose();
 			brush = new SolidBrush(Preference.color_fg_drag);
 		}
 
@@ -308,6 +309,7 @@ namespace WPS {
 							int x, y;
 							g.FillRectangle(b3, x = (size - (int)sz.Width) / 2, y = (size - (int)sz.Height) / 2, 3 + (int)sz.Width, 3 + (int)sz.Height);
 							g.DrawString(scount, f, b2, new Point(x, y+3));
+							f.Dispose();
 							DragImageList.Images.Add(bmp);
 
 							g.Dispose();
@@ -425,6 +427,7 @@ namespace WPS {
 		}
 
 		public void SetupBrush() {     // 色変更時は他のトラッカーの背景ブラシの色も見る必要がある
+			brush?.Dispose();
 			brush = new SolidBrush(Preference.color_fg_drag);
 		}
 

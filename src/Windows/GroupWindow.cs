@@ -772,7 +772,7 @@ namespace WPS
 		{
 			// シングルクリック時は選択処理する
 			ListView lv = (ListView)sender;
-			if ((clicks == 1 && lv == listview1 ? SelectListItem1() : SelectListItem2())) OnDispMessage(string.Empty);
+			if ((clicks == 1 && (lv == listview1 ? SelectListItem1() : SelectListItem2()))) OnDispMessage(string.Empty);
 
 			// ツールチップ
 			if (Preference.tooltip_enables[2] && lv == listview2)
@@ -1181,6 +1181,7 @@ namespace WPS
 			{
 				// プレビュー画像の説明をクリアする
 				lblInfo.Text = string.Empty;
+				pictureBox.Image?.Dispose();
 				if (item != null)
 				{
 					// チェックしておいたのにどうしてもアクセスできない、何らかの原因でエラー
@@ -1194,7 +1195,7 @@ namespace WPS
 							Image image = Utility.LoadImage(path);
 							int w = image.Width, h = image.Height;
 							mWin.CalcPaperWxWy(paper, w, h);
-							image = mWin.ShiftedImage(image, paper, false);
+							using (Image src = image) image = mWin.ShiftedImage(src, paper, false);
 							pictureBox.Image = image;
 							lblInfo.Text = Utility.PaperInfoText(w, h, paper, 0);
 						}

@@ -228,7 +228,7 @@ namespace WPS
 						width = Preference.swin_opt_canvasX / Preference.swin_opt_divide;
 					} else {
 						if (this.selectedItem != null) {
-							width = this.PB2.Image != null ? this.PB2.Image.Width : ((SynthesisParameter)this.selectedItem.Tag).Width;
+							width = this.PB2.Image != null ? this.PB2.Image.Width : this.selectedItem.Tag is SynthesisParameter sp0 ? sp0.Width : Preference.swin_opt_canvasX / 4;
 						} else {
 							width = Preference.swin_opt_canvasX / 4;
 						}
@@ -830,6 +830,7 @@ namespace WPS
 			bool rv = true;
 			ListViewItem litem = (LV.SelectedItems.Count > 0) ? LV.SelectedItems[0] : null;
 			if (litem != selectedItem) {
+				PB2.Image?.Dispose();
 				LBL_PB2.Text = String.Empty;
 				if (litem != null) {
 					if (litem.Tag != null && litem.Tag.GetType() == typeof(Paper)) {
@@ -841,7 +842,7 @@ namespace WPS
 								int wx = img.Width;
 								int wy = img.Height;
 								mWin.CalcPaperWxWy(paper, wx, wy);
-								img = mWin.ShiftedImage(img, paper, false);
+								using (Image src = img) img = mWin.ShiftedImage(src, paper, false);
 								PB2.Image = img;
 								LBL_PB2.Text = Utility.PaperInfoText(wx, wy, paper, 2);
 							} catch (Exception ex) {
@@ -1001,6 +1002,7 @@ namespace WPS
 									img = (sp.paper.layout == 2 || (sp.paper.ox == 0 && sp.paper.oy == 0)) ? sp.image :
 									mWin.ShiftedImage(sp.image, sp.paper.layout, sp.paper.ox * wx[m] / sp.paper.wx, sp.paper.oy * w / sp.paper.wy, wx[m], w, true);
 									g.DrawImage(img, px[m], wysums[m], wx[m], w);
+									if (img != sp.image) img.Dispose();
 								} else {
 									g.FillRectangle(SystemBrushes.Desktop, px[m], wysums[m], wx[m], w);
 								}

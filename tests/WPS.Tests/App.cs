@@ -93,8 +93,10 @@ namespace WPS.Tests
 		public void Until(Func<bool> cond, int ms = 15000)
 		{
 			var limit = DateTime.Now.AddMilliseconds(ms);
-			while (!Get(cond)) {
+			while (true) {
+				bool done = Get(cond);
 				if (error != null) { var e = error; error = null; throw new Exception("UI スレッドの例外", e); }
+				if (done) break;
 				if (DateTime.Now > limit) throw new TimeoutException("状態: " + Get(() => Status));
 				Thread.Sleep(50);
 			}

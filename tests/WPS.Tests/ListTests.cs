@@ -39,6 +39,11 @@ namespace WPS.Tests
 				app.Command(CommandType.History);
 				Assert.Equal(new[] { "a.png" }, app.Names);
 				Assert.Equal(DispMode.履歴, app.Get(() => Preference.nowBrowseData.mode));
+				// 履歴のファイルが消えていても，サムネイル表示で描ける
+				File.Delete(Path.Combine(app.Root, "a.png"));
+				app.Command(CommandType.ChangeListStyle);
+				app.Do(() => app.Win.LV.Refresh());
+				app.Command(CommandType.ChangeListStyle);
 				app.Command(CommandType.NotDisp);
 				Assert.Equal(new[] { "b.png", "c.png" }, app.Names);
 				app.Command(CommandType.Pending);
@@ -98,7 +103,7 @@ namespace WPS.Tests
 		[Fact]
 		public void SortShuffleStyleAndSelectAll()
 		{
-			using (var app = new App("a10.png", "a9.png", "b.png", "sub/x.png")) {
+			using (var app = new App(new[] { "a10.png", "a9.png", "b.png", "sub/x.png" }.Concat(Enumerable.Range(0, 30).Select(i => $"sub/big/{i}.png")).ToArray())) {
 				Assert.Equal(new[] { "sub", "a9.png", "a10.png", "b.png" }, app.Names);
 				app.Paper("b.png").count = 5;
 				app.Paper("a9.png").count = 2;
@@ -127,6 +132,12 @@ namespace WPS.Tests
 				Assert.False(r0.IntersectsWith(r1));
 				Assert.True(r0.Width >= ListViewEx.OFFX + Preference.list_tb_image);
 				Assert.True(r0.Height >= Preference.list_tb_image + 10 + ListViewEx.OFFC + Preference.list_tb_caption);
+				// サムネイルを作る間に別のフォルダを開くと，作りかけは取りやめる
+				for (int i = 0; i < 30; i++) App.MakeImage(Path.Combine(app.Root, "sub", "big", i + ".png"), 1600, 1200);
+				app.Do(() => app.Win.TV.SelectedNode = app.Win.TV.Nodes[0].Nodes[0].Nodes[0]);
+				app.Settle();
+				app.Do(() => app.Win.TV.SelectedNode = app.Win.TV.Nodes[0]);
+				app.Until(() => app.Win.LV.items.Count == 4);
 				app.Command(CommandType.ChangeListStyle);
 				Assert.Equal(View.Details, app.Get(() => app.Win.LV.View));
 				app.Command(CommandType.SelectAll);

@@ -115,6 +115,14 @@ namespace WPS.Tests
 				string saved = Path.Combine(app.Root, "_a+b.JPG");
 				app.Until(() => File.Exists(saved) && app.Win.LV.selectedItem.Text == "_a+b.JPG");
 				Assert.Equal(1, app.Paper("_a+b.JPG").count);
+
+				// 分割が 0 で，ファイルのない壁紙を選んでいるときのスキップブロックは，キャンバスの 1/4 の幅
+				app.Do(() => Preference.swin_opt_divide = 0);
+				File.Delete(Path.Combine(app.Root, "b.png"));
+				app.ClickAt(lv, app.Get(() => lv.Items.Cast<ListViewItem>().First(i => i.Tag is Paper p && p.path.EndsWith("b.png")).Bounds.Location + new System.Drawing.Size(30, 5)));
+				app.Later(() => win.GetType().GetMethod("DoCommand", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(win, new object[] { CommandType.InsertSkipBlock, null }));
+				app.Click<EditSkipBlockWindow>("B1");
+				Assert.Contains(app.Get(() => lv.Items.Cast<ListViewItem>().Select(i => i.Tag).ToArray()), t => t is SynthesisParameter p && p.width == Preference.swin_opt_canvasX / 4);
 			}
 		}
 

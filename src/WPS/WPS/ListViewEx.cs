@@ -28,7 +28,7 @@ namespace WPS
         public List<ListViewItem> items = new List<ListViewItem>();
 
         public ListViewItemComparer sorter;
-        private Dictionary<string, Image> dict = new Dictionary<string, Image>();
+        private IDictionary<string, Image> dict = new System.Collections.Concurrent.ConcurrentDictionary<string, Image>(); // 裏のスレッドも読み書きする
         private object mObj = new object();
 
         private ContextMenuStrip dragMenu;
@@ -98,7 +98,7 @@ namespace WPS
             rtb.Hide();
 
             items = new List<ListViewItem>();
-            dict = new Dictionary<string, Image>();
+            dict = new System.Collections.Concurrent.ConcurrentDictionary<string, Image>();
             mObj = new object();
 
             sFormat = new StringFormat();
@@ -1523,13 +1523,14 @@ namespace WPS
         private void CreateCache()
         {
             cts = new CancellationTokenSource();
+            ListViewItem[] list = items.ToArray(); // 描画や編集で items が変わっても回せるように
             task = Task.Factory.StartNew(() =>
             {
                 try
                 {
                     if (items?.Count > 0)
                     {
-                        Parallel.ForEach(items, item =>
+                        Parallel.ForEach(list, item =>
                         {
                             Paper paper = Item2Paper(item);
                             if (paper.isPaper)
@@ -1551,6 +1552,7 @@ namespace WPS
                     }
                 }
                 catch (OperationCanceledException) { }
+                catch (AggregateException e) when (e.InnerExceptions.All(x => x is OperationCanceledException)) { }
             }, cts.Token);
         }
 
@@ -1596,7 +1598,7 @@ namespace WPS
             }
             else
             {
-                return null;
+                return Resources.Failure;
             }
         }
 
@@ -1661,10 +1663,11 @@ namespace WPS
             e.Graphics.DrawImage(img, rc);
 
             int edy = e.Bounds.Y + Preference.list_tb_image + OFFY + OFFC + Preference.list_tb_caption - rc.Bottom;
+            using (var brush = new SolidBrush(forecolor))
             e.Graphics.DrawString(
                 e.Item.SubItems[(int)ColumnType.Name].Text,
                 sFont,
-                new SolidBrush(forecolor),
+                brush,
                 new Rectangle(e.Bounds.X + OFFX, rc.Bottom + OFFC, Preference.list_tb_image, edy),
                 sFormat);
             e.Item.SubItems[(int)ColumnType.Parent].Tag = new Rectangle(e.Bounds.X + OFFX, rc.Bottom + OFFC, Preference.list_tb_image, edy);

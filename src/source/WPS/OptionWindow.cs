@@ -176,8 +176,9 @@ namespace WPS
 			return;
 			case "L2D":		//	フォント設定 //
 
-				Font ft=new Font(L2D.Text,(float)N28.Value);
+				Font ft=new Font(L2D.Text,(float)N28.Value),ft0=ft;
 				if((ft=FontPicker(ft))!=null)L2D.Text=ft.FontFamily.Name;
+				ft0.Dispose();
 			return;
 			default:
 

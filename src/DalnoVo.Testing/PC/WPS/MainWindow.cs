@@ -1097,6 +1097,7 @@ namespace WPS
                 StopTimer();
                 timer.Dispose();
             }
+            delay.Dispose();
             if (GrpWin != null) GrpWin.Dispose();
             if (SynWin != null) SynWin.Dispose();
             DisposeControlWindow();
@@ -1375,6 +1376,7 @@ namespace WPS
             ret.Items.Add(ToolStripTool.NewToolStripMenuItem(CommandType.ShowHideContWindow, f));
             ret.Items.Add(ToolStripTool.NewToolStripSeparator());
             ret.Items.Add(ToolStripTool.NewToolStripMenuItem(CommandType.ExitApp, f));
+            ret.Closed += (s, e) => BeginInvoke((MethodInvoker)ret.Dispose); // 項目のクリックを済ませてから
             return ret;
         }
 
@@ -1574,7 +1576,7 @@ namespace WPS
 				sb.Append(str);
 				int paperx = 0;
 				int papery = 0;
-				if (paper.layout != 2) img = ShiftedImage(img, paper, false);
+				if (paper.layout != 2) using (Image src = img) img = ShiftedImage(src, paper, false);
 				switch (paper.layout)
 				{
 					case 0: // 中央
@@ -1618,7 +1620,9 @@ namespace WPS
 								gr.DrawRectangle(bp, s);
 							}
 							// スクリーン外の部分を塗りつぶし
-							if (!excludeRegion.IsEmpty(gr)) gr.FillRegion(new SolidBrush(Preference.color_multi_except), excludeRegion);
+							if (!excludeRegion.IsEmpty(gr)) using (var exceptBrush = new SolidBrush(Preference.color_multi_except)) gr.FillRegion(exceptBrush, excludeRegion);
+							bp.Dispose();
+							excludeRegion.Dispose();
 						}
 						break;
 					case 2: // 拡大表示
@@ -1648,6 +1652,7 @@ namespace WPS
 				// はみ出し・不足部分の塗りつぶし
 				if (paperx != 0 || papery != 0)
 				{
+					gr.Dispose();
 					gr = Graphics.FromImage(img);
 					SolidBrush whiteSpace = null;
 					if (paperx != 0)
@@ -1669,6 +1674,7 @@ namespace WPS
 					}
 					if (papery != 0)
 					{
+						whiteSpace?.Dispose();
 						papery = CalcFraction(papery, img.Height, paper.wy);
 						if (papery > 0)
 						{
@@ -1790,7 +1796,8 @@ namespace WPS
                     case 1: SetPaperLayout(0, 1); break;
                     default: SetPaperLayout(2, 0); break;
                 }
-                Bitmap dest_img = ShiftedImage(Utility.LoadImage(paper.path), paper, true);
+                Bitmap dest_img;
+                using (Image src = Utility.LoadImage(paper.path)) dest_img = ShiftedImage(src, paper, true);
                 dest_img.Save(Preference.imgPath, ImageFormat.Bmp);
                 dest_img.Dispose();
                 ShowWallPaper(Preference.imgPath);
