@@ -230,8 +230,8 @@ namespace WPS
             }
             if (jobSettingPosition >= 0)
             {
-                byte[] cpybuff = new ArraySegment<byte>(orgFileHeader, 0, jobSettingPosition + 4).ToArray();
-                String workBuff = Encoding.ASCII.GetString(new ArraySegment<byte>(cpybuff, 1, jobSettingPosition + 4 - 1));
+                byte[] cpybuff = new ArraySegment<byte>(orgFileHeader, 0, jobSettingPosition + search.Length).ToArray();
+                String workBuff = Encoding.ASCII.GetString(new ArraySegment<byte>(cpybuff, 1, jobSettingPosition + search.Length - 1));
                 pmCommands = Regex.Replace(workBuff, @"\*PQ[0-9]+;",string.Empty);
                 pmCommands = Regex.Replace(pmCommands, @"\*EF[0-9]+;",string.Empty);
             }
@@ -280,8 +280,9 @@ namespace WPS
                 }
                 else
                 {
-                    dataPosition = -1;
-                    break;
+                    // 画像サイズの指定でない S/s なら次を探す
+                    dataPosition = Program.ByteSearch(orgFileHeader, new byte[] { orgFileHeader[dataPosition] }, dataPosition + 1);
+                    continue;
                 }
                 break;
             }

@@ -204,27 +204,30 @@ namespace WPS
             this.offset = refOffset;
             this.effectData = new List<ulong>();
 
-            if (fullFileName != "" && Path.GetExtension(fullFileName).IndexOf("eff") >= 0)
+            if (fullFileName != "" && Path.GetExtension(fullFileName).IndexOf("eff", StringComparison.OrdinalIgnoreCase) >= 0)
             {
                 if (File.Exists(fullFileName) == true)
                 {
-                    reader = new StreamReader(fullFileName, Encoding.UTF8);
-                    string[] stData = reader.ReadLine().Split(',');
-                    this.size = new Size(int.Parse(stData[0]), int.Parse(stData[1]));
-                    if (this.size.Height != numberOfNozzle - ngBottom - ngTop)
+                    using (reader = new StreamReader(fullFileName, Encoding.UTF8))
                     {
-                        logger.Error("Number of nozzle in EFF file does not match actual number of nozzle");
-                        reader.Close();
-                        return;
-                    }
-                    while (reader != null && !reader.EndOfStream)
-                    {
-                        foreach (string comma in reader.ReadLine().Split(",", StringSplitOptions.RemoveEmptyEntries))
+                        string[] stData = reader.ReadLine().Split(',');
+                        this.size = new Size(int.Parse(stData[0]), int.Parse(stData[1]));
+                        if (this.size.Height != numberOfNozzle - ngBottom - ngTop)
                         {
-                            fileEffectData.Add(Convert.ToUInt32(comma, 16));
+                            logger.Error("Number of nozzle in EFF file does not match actual number of nozzle");
+                            this.size = new Size(0, 0);
+                            reader.Close();
+                            return;
                         }
+                        while (reader != null && !reader.EndOfStream)
+                        {
+                            foreach (string comma in reader.ReadLine().Split(",", StringSplitOptions.RemoveEmptyEntries))
+                            {
+                                fileEffectData.Add(Convert.ToUInt32(comma, 16));
+                            }
+                        }
+                        reader.Close();
                     }
-                    reader.Close();
                     ExpandEffectData(fileEffectData, numberOfNozzle, ngTop, ngBottom, bitPerPixcel);
                 }
             }
@@ -282,57 +285,64 @@ namespace WPS
                 {
                     ZipFile? CTABzip = null;
                     String entryPath = "";
-                    if (Path.GetExtension(filePath.ToUpper()) == ".ZIP")
+                    try
                     {
-                        CTABzip = new ZipFile(filePath);
-                        CTABzip.Password = CryptographyUtil.AesDecrypt("");
-                        entryPath = effectName;
-                        if (effectNum != null)
+                        if (Path.GetExtension(filePath.ToUpper()) == ".ZIP")
                         {
-                            entryPath = entryPath + "_" + effectNum;
-                        }
-                        var zipCTAB = CTABzip.GetEntry(entryPath + ".eff");
-                        if (zipCTAB == null && effectNum != null)
-                        {
+                            CTABzip = new ZipFile(filePath);
+                            CTABzip.Password = CryptographyUtil.AesDecrypt("");
                             entryPath = effectName;
-                            zipCTAB = CTABzip.GetEntry(entryPath + ".eff");
-                        }
+                            if (effectNum != null)
+                            {
+                                entryPath = entryPath + "_" + effectNum;
+                            }
+                            var zipCTAB = CTABzip.GetEntry(entryPath + ".eff");
+                            if (zipCTAB == null && effectNum != null)
+                            {
+                                entryPath = effectName;
+                                zipCTAB = CTABzip.GetEntry(entryPath + ".eff");
+                            }
 
-                        if (zipCTAB != null)
-                            reader = new StreamReader(CTABzip.GetInputStream(zipCTAB), new UTF8Encoding(false));
-                    }
-                    else
-                    {
-                        entryPath = filePath;
-                        reader = new StreamReader(filePath, Encoding.UTF8);
-                    }
-
-                    if (reader != null)
-                    {
-                        this.fileName = entryPath;
-                        string[] stData = reader.ReadLine().Split(',');
-                        this.size = new Size(int.Parse(stData[0]), int.Parse(stData[1]));
-                        if (this.size.Height != numberOfNozzle - ngBottom - ngTop)
-                        {
-                            this.size = new Size(0,0);
+                            if (zipCTAB != null)
+                                reader = new StreamReader(CTABzip.GetInputStream(zipCTAB), new UTF8Encoding(false));
                         }
                         else
                         {
-                            while (reader != null && !reader.EndOfStream)
-                            {
-                                foreach (string comma in reader.ReadLine().Split(',', StringSplitOptions.RemoveEmptyEntries))
-                                {
-                                    fileEffectData.Add(Convert.ToUInt32(comma, 16));
-                                }
-                            }
-                            ExpandEffectData(fileEffectData, numberOfNozzle, ngTop, ngBottom, bitPerPixcel);
-                            makeMaskData();
+                            entryPath = filePath;
+                            reader = new StreamReader(filePath, Encoding.UTF8);
                         }
-                        reader.Close();
+
+                        if (reader != null)
+                        {
+                            this.fileName = entryPath;
+                            string[] stData = reader.ReadLine().Split(',');
+                            this.size = new Size(int.Parse(stData[0]), int.Parse(stData[1]));
+                            if (this.size.Height != numberOfNozzle - ngBottom - ngTop)
+                            {
+                                this.size = new Size(0,0);
+                            }
+                            else
+                            {
+                                while (reader != null && !reader.EndOfStream)
+                                {
+                                    foreach (string comma in reader.ReadLine().Split(',', StringSplitOptions.RemoveEmptyEntries))
+                                    {
+                                        fileEffectData.Add(Convert.ToUInt32(comma, 16));
+                                    }
+                                }
+                                ExpandEffectData(fileEffectData, numberOfNozzle, ngTop, ngBottom, bitPerPixcel);
+                                makeMaskData();
+                            }
+                            reader.Close();
+                        }
                     }
-                    if (CTABzip != null)
+                    finally
                     {
-                        CTABzip.Close();
+                        reader?.Close();
+                        if (CTABzip != null)
+                        {
+                            CTABzip.Close();
+                        }
                     }
                 }
             }
@@ -402,7 +412,7 @@ namespace WPS
         {
             bool ret = false;
             if (alternateNozzles.Count < 1 || nozzleTobeCorrected <= 0 ||
-                    nozzleTobeCorrected >= this.size.Height || this.size.Width < 64)
+                    nozzleTobeCorrected > this.size.Height || this.size.Width < 64)
             {
                 return ret;
             }
@@ -441,7 +451,7 @@ namespace WPS
                 {
                     if (wUseCounter[wloop] == useCounter[wloop2])
                     {
-                        if (wloop > 0 && altnativeNozzle[wloop - 1] == wloop2)
+                        if (Array.IndexOf(altnativeNozzle, wloop2, 0, wloop) >= 0)
                             continue;
                         else
                             altnativeNozzle[wloop] = wloop2;
@@ -472,7 +482,7 @@ namespace WPS
                                 if (altnativeNozzleNo < 0 && threshold[altnativeNozzle[wloop]] == maxValue)
                                 {
                                     altnativeNozzleNo = wloop;
-                                    threshold[altnativeNozzle[wloop]]  %= sumCount; ;
+                                    if (sumCount > 0) threshold[altnativeNozzle[wloop]]  %= sumCount; ;
                                 }
                             }
                         }
