@@ -514,13 +514,13 @@ namespace WPS
         async Task MoveToChild(int step,string parent) {
             int index;
             if(step<0) {
-                index=Preference.db_papers.FindLastIndex(x=>x.path.StartsWith(parent+Path.DirectorySeparatorChar));
+                index=Preference.db_papers.FindLastIndex(x=>Utility.IsUnder(x.path,parent));
                 if(index<0) {
                     index=Preference.db_papers.FindLastIndex(x=>Utility.ComparePath(x.path,parent)<0);
                     if(index<0) index=Preference.db_papers.Count-1;
                 }
             } else {
-                index=Preference.db_papers.FindIndex(x=>x.path.StartsWith(parent+Path.DirectorySeparatorChar));
+                index=Preference.db_papers.FindIndex(x=>Utility.IsUnder(x.path,parent));
                 if(index<0) {
                     index=Preference.db_papers.FindIndex(x=>Utility.ComparePath(x.path,parent)>0);
                     if(index<0) index=0;

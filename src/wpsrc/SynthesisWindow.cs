@@ -773,7 +773,7 @@ namespace WPS
 					if (paper.isPaper) {
 						this.AddListItem(paper, true);
 					} else {
-						foreach (Paper child in Preference.db_papers.FindAll(p => p.path.StartsWith(paper.path + Path.DirectorySeparatorChar))) this.AddListItem(child, true);
+						foreach (Paper child in Preference.db_papers.FindAll(p => Utility.IsUnder(p.path, paper.path))) this.AddListItem(child, true);
 					}
 				}
 			}

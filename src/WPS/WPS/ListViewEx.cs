@@ -368,7 +368,7 @@ namespace WPS
                 if (p.Option == MoveCopyOption.OverWrite)
                 {
                     string path = p.NewPath;
-                    Preference.db_papers.RemoveAll(x => x.path == path || x.path.StartsWith(path + Path.DirectorySeparatorChar));
+                    Preference.db_papers.RemoveAll(x => Utility.IsUnder(x.path, path));
                     theSB.Append(p.NewPath + "\0");
                 }
             }
