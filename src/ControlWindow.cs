@@ -265,7 +265,7 @@ namespace WPS
                                 x.Enabled= notBusy&&mWin.bHistory.EnableBrowseHistoryMenu;
                                 break;
                             case CommandType.MoveToParent:
-                                x.Enabled = notBusy&&mWin.CanMoveToParet;
+                                x.Enabled = notBusy&&mWin.CanMoveToParent;
                                 break;
                             case CommandType.History:
                             case CommandType.SelectGroup:
@@ -330,7 +330,7 @@ namespace WPS
             DispTitle();
         }
 
-        void OnListKeyDwon(object sender,KeyEventArgs e) {
+        void OnListKeyDown(object sender,KeyEventArgs e) {
             switch(e.KeyCode) {
                 case Keys.Return:
                     MoveToChild(true); break;
@@ -655,7 +655,7 @@ namespace WPS
             this.LV.TabIndex = 0;
             this.LV.UseCompatibleStateImageBehavior = false;
             this.LV.View = System.Windows.Forms.View.Details;
-            this.LV.KeyDown += new System.Windows.Forms.KeyEventHandler(this.OnListKeyDwon);
+            this.LV.KeyDown += new System.Windows.Forms.KeyEventHandler(this.OnListKeyDown);
             this.LV.KeyUp += new System.Windows.Forms.KeyEventHandler(this.OnListKeyUp);
             this.LV.MouseDown += new System.Windows.Forms.MouseEventHandler(this.OnListMouseDown);
             this.LV.MouseLeave += new System.EventHandler(this.OnListMouseLeave);

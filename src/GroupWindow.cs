@@ -64,8 +64,8 @@ namespace WPS
 			InitializeComponent();
 
 			// ソーターをセットする
-			listview1.ListViewItemSorter = (IComparer) (sorter1 = new SimpleListViewItemComparer());
-			listview2.ListViewItemSorter = (IComparer) (sorter2 = new ListViewItemComparer());
+			listview1.ListViewItemSorter = sorter1 = new SimpleListViewItemComparer();
+			listview2.ListViewItemSorter = sorter2 = new ListViewItemComparer();
 
 			// メインウィンドウ
 			mWin = inWin;
@@ -117,17 +117,17 @@ namespace WPS
 			// グループリストのコンテキストメニュー
 			listview1.ContextMenuStrip = new ContextMenuStrip();
 			ToolStripItemCollection col1 = listview1.ContextMenuStrip.Items;
-			col1.Add((ToolStripItem) ToolStripTool.NewToolStripMenuItem(CommandType.Undo1,          Keys.Z | Keys.Control, ClickHandler));
-			col1.Add((ToolStripItem) ToolStripTool.NewToolStripSeparator());
-			col1.Add((ToolStripItem) ToolStripTool.NewToolStripMenuItem(CommandType.NewGroup,       Keys.N | Keys.Control, ClickHandler));
-			col1.Add((ToolStripItem) ToolStripTool.NewToolStripMenuItem(CommandType.NewGroupByHistory, Keys.N | Keys.Shift | Keys.Control, ClickHandler));
-			col1.Add((ToolStripItem) ToolStripTool.NewToolStripMenuItem(CommandType.DuplicateGroup, Keys.D | Keys.Control, ClickHandler));
-			col1.Add((ToolStripItem) ToolStripTool.NewToolStripSeparator());
-			col1.Add((ToolStripItem) ToolStripTool.NewToolStripMenuItem(CommandType.RemoveGroup,    Keys.Delete, ClickHandler));
-			col1.Add((ToolStripItem) ToolStripTool.NewToolStripSeparator());
-			col1.Add((ToolStripItem) ToolStripTool.NewToolStripMenuItem(CommandType.Rename,         Keys.F2, ClickHandler));
-			col1.Add((ToolStripItem) ToolStripTool.NewToolStripSeparator());
-			col1.Add((ToolStripItem) ToolStripTool.NewToolStripMenuItem(CommandType.SelectAll,      Keys.A | Keys.Control, ClickHandler));
+			col1.Add(ToolStripTool.NewToolStripMenuItem(CommandType.Undo1,          Keys.Z | Keys.Control, ClickHandler));
+			col1.Add(ToolStripTool.NewToolStripSeparator());
+			col1.Add(ToolStripTool.NewToolStripMenuItem(CommandType.NewGroup,       Keys.N | Keys.Control, ClickHandler));
+			col1.Add(ToolStripTool.NewToolStripMenuItem(CommandType.NewGroupByHistory, Keys.N | Keys.Shift | Keys.Control, ClickHandler));
+			col1.Add(ToolStripTool.NewToolStripMenuItem(CommandType.DuplicateGroup, Keys.D | Keys.Control, ClickHandler));
+			col1.Add(ToolStripTool.NewToolStripSeparator());
+			col1.Add(ToolStripTool.NewToolStripMenuItem(CommandType.RemoveGroup,    Keys.Delete, ClickHandler));
+			col1.Add(ToolStripTool.NewToolStripSeparator());
+			col1.Add(ToolStripTool.NewToolStripMenuItem(CommandType.Rename,         Keys.F2, ClickHandler));
+			col1.Add(ToolStripTool.NewToolStripSeparator());
+			col1.Add(ToolStripTool.NewToolStripMenuItem(CommandType.SelectAll,      Keys.A | Keys.Control, ClickHandler));
 
 			// 右のリストビュー
 			listview2.SmallImageList = mWin.IconList16B;
@@ -136,17 +136,17 @@ namespace WPS
 			// 壁紙リストのコンテキストメニュー
 			listview2.ContextMenuStrip = new ContextMenuStrip();
 			ToolStripItemCollection col2 = listview2.ContextMenuStrip.Items;
-			col2.Add((ToolStripItem) ToolStripTool.NewToolStripMenuItem(CommandType.Undo2,          Keys.Z | Keys.Control, ClickHandler));
-			col2.Add((ToolStripItem) ToolStripTool.NewToolStripSeparator());
-			col2.Add((ToolStripItem) ToolStripTool.NewToolStripMenuItem(CommandType.Remove,         Keys.Delete, ClickHandler));
-			col2.Add((ToolStripItem) ToolStripTool.NewToolStripMenuItem(CommandType.RemoveNotFound, ClickHandler));
-			col2.Add((ToolStripItem) ToolStripTool.NewToolStripMenuItem(CommandType.RemoveDuplicate, ClickHandler));
-			col2.Add((ToolStripItem) ToolStripTool.NewToolStripSeparator());
+			col2.Add(ToolStripTool.NewToolStripMenuItem(CommandType.Undo2,          Keys.Z | Keys.Control, ClickHandler));
+			col2.Add(ToolStripTool.NewToolStripSeparator());
+			col2.Add(ToolStripTool.NewToolStripMenuItem(CommandType.Remove,         Keys.Delete, ClickHandler));
+			col2.Add(ToolStripTool.NewToolStripMenuItem(CommandType.RemoveNotFound, ClickHandler));
+			col2.Add(ToolStripTool.NewToolStripMenuItem(CommandType.RemoveDuplicate, ClickHandler));
+			col2.Add(ToolStripTool.NewToolStripSeparator());
 			ToolStripMenuItem msitem;
-			col2.Add((ToolStripItem) (msitem = ToolStripTool.NewToolStripMenuItem(CommandType.MoveToParent, ClickHandler)));
+			col2.Add(msitem = ToolStripTool.NewToolStripMenuItem(CommandType.MoveToParent, ClickHandler));
 			msitem.ShortcutKeyDisplayString = Keys.Back.ToString();
-			col2.Add((ToolStripItem) ToolStripTool.NewToolStripSeparator());
-			col2.Add((ToolStripItem) ToolStripTool.NewToolStripMenuItem(CommandType.SelectAll2,     Keys.A | Keys.Control, ClickHandler));
+			col2.Add(ToolStripTool.NewToolStripSeparator());
+			col2.Add(ToolStripTool.NewToolStripMenuItem(CommandType.SelectAll2,     Keys.A | Keys.Control, ClickHandler));
 
 			// リストビューのフォント設定
 			SetFont();

@@ -4,14 +4,12 @@ using System.ComponentModel;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using Microsoft.VisualBasic.FileIO;
-using WPS;
 using WPS.Properties;
 using File = System.IO.File;
 using Path = System.IO.Path;
@@ -29,7 +27,7 @@ namespace WPS
 
         public ListViewItemComparer sorter;
         private IDictionary<string, Image> dict = new System.Collections.Concurrent.ConcurrentDictionary<string, Image>(); // 裏のスレッドも読み書きする
-        private object mObj = new object();
+        private object dictLock = new object();
 
         private ContextMenuStrip dragMenu;
         private DragListItemTracker tracker;
@@ -91,7 +89,7 @@ namespace WPS
 
             VirtualMode = true;
             sorter = new ListViewItemComparer();
-            dragMenu = ToolStripTool.CretateDragMenu(OnDragMenuClick);
+            dragMenu = ToolStripTool.CreateDragMenu(OnDragMenuClick);
             dragMenu.Closed += OnDragMenuClosed;
             tracker = new DragListItemTracker(this, true);
             rtb = new RenameTextBox(this);
@@ -99,7 +97,7 @@ namespace WPS
 
             items = new List<ListViewItem>();
             dict = new System.Collections.Concurrent.ConcurrentDictionary<string, Image>();
-            mObj = new object();
+            dictLock = new object();
 
             sFormat = new StringFormat();
             sFormat.Alignment = StringAlignment.Center;
@@ -401,7 +399,7 @@ namespace WPS
                 {
                     await Task.Run(() =>
                     {
-                        Utility.ReplacePaparsInfo1(p.oldPath, p.NewPath);
+                        Utility.ReplacePaperPaths(p.oldPath, p.NewPath);
                     });
                 }
 
@@ -458,7 +456,7 @@ namespace WPS
                 {
                     foreach (MoveCopyParameter p in mcps)
                     {
-                        if (effect == DragDropEffects.Move && p.InRoot) Utility.ReplacePaparsInfo2(p.oldPath, p.NewPath);
+                        if (effect == DragDropEffects.Move && p.InRoot) Utility.ReplaceBrowsePaths(p.oldPath, p.NewPath);
                     }
                 });
                 DispMessage(string.Format("{0}項目を{1}しました", mcps.Count, action));
@@ -470,7 +468,7 @@ namespace WPS
         {
             if (!Preference.drop_done && srcs.Length > 0 && !Utility.Exists(srcs[0]))
             {
-                foreach (string src in srcs) Utility.RemoveAllPaparsInfo(src);
+                foreach (string src in srcs) Utility.RemoveAllPapersInfo(src);
 
                 if (Preference.nowBrowseData.mode == DispMode.フォルダ && Utility.StrEqu(srcs[0], Preference.nowBrowseData.arg))
                 {
@@ -843,7 +841,7 @@ namespace WPS
                         folderIcon.Height);
                     int edy = item.Bounds.Y + Preference.list_tb_image + OFFY + OFFC + Preference.list_tb_caption - rect.Bottom;
                     rect = new Rectangle(item.Bounds.X + OFFX, rect.Bottom + OFFC, Preference.list_tb_image, edy);
-                    lock (mObj)
+                    lock (dictLock)
                     {
                         item.SubItems[(int)ColumnType.Parent].Tag = rect;
                     }
@@ -1093,7 +1091,7 @@ namespace WPS
                                 }
 
                                 // 変更された場合のみ変更の対応を行う
-                                Utility.ReplacePaparsInfo(oldName, newName);
+                                Utility.ReplacePapersInfo(oldName, newName);
                                 if (SelectIsFolder) paper.path = newName;
                                 SetName(Utility.FileName(newName));
                                 RemoveCache(oldName);
@@ -1340,7 +1338,7 @@ namespace WPS
                         sb.Append("\0");
                         items.RemoveAt(i);
                         RemoveCache(paper.path);
-                        Utility.RemoveAllPaparsInfo(paper.path);
+                        Utility.RemoveAllPapersInfo(paper.path);
                     }
                     else
                     {
@@ -1418,7 +1416,7 @@ namespace WPS
                     item = items[i];
                     paper = Item2Paper(item);
                     if (!paper.isPaper) RemoveTree(paper.path);
-                    Utility.RemoveAllPaparsInfo(paper.path);
+                    Utility.RemoveAllPapersInfo(paper.path);
                     items.RemoveAt(i);
                 }
                 VirtualListSize = items.Count;
@@ -1540,7 +1538,7 @@ namespace WPS
                                 if (!dict.ContainsKey(path))
                                 {
                                     Image img = CreateThumbnail(path);
-                                    lock (mObj)
+                                    lock (dictLock)
                                     {
                                         if (!dict.ContainsKey(path))
                                             dict.Add(path, img);
@@ -1560,7 +1558,7 @@ namespace WPS
         {
             if (dict.ContainsKey(path))
             {
-                lock (mObj)
+                lock (dictLock)
                 {
                     if (dict.ContainsKey(path))//一致するパスがキャッシュにあるかどうか
                     {
@@ -1615,11 +1613,11 @@ namespace WPS
         {
             if (dict.ContainsKey(path))
             {
-                Image heying = CreateThumbnail(path);
-                lock (mObj)
+                Image thumbnail = CreateThumbnail(path);
+                lock (dictLock)
                 {
                     if (dict.ContainsKey(path))
-                        dict[path] = heying;
+                        dict[path] = thumbnail;
                 }
             }
         }
@@ -1687,7 +1685,7 @@ namespace WPS
                 else /*キャッシュがないので画像を作る*/
                 {
                     img = CreateThumbnail(path);
-                    lock (mObj)
+                    lock (dictLock)
                     {
                         if (!dict.ContainsKey(path))
                             dict.Add(path, img);

@@ -899,7 +899,7 @@ namespace WPS
 				!Preference.timerIsActive && bHistory.CanGoForward,
 				!Preference.timerIsActive && bHistory.EnableBrowseHistoryMenu,
 				!Preference.timerIsActive && LV.items.Count > 0,
-				!Preference.timerIsActive && CanMoveToParet,
+				!Preference.timerIsActive && CanMoveToParent,
 				!Preference.timerIsActive && Preference.nowBrowseData != null && Preference.nowBrowseData.mode == DispMode.フォルダ
 			};
             EnableControls(ToolBars[0].Items, b);
@@ -1282,8 +1282,8 @@ namespace WPS
 
         private void OnDispMessage(string msg)
         {
-            string[] dmy = msg.Split(new string[] { "\r\n" }, StringSplitOptions.None);
-            MSG.Text = dmy[0];
+            string[] lines = msg.Split(new string[] { "\r\n" }, StringSplitOptions.None);
+            MSG.Text = lines[0];
         }
 
         private void OnDispError(string msg)
@@ -1927,7 +1927,7 @@ namespace WPS
             DoCommand(CommandType.WakeupWindow);
         }
 
-        public bool CanMoveToParet
+        public bool CanMoveToParent
         {
             get { return (Preference.nowBrowseData.mode != 0) && LV.IsSelected || (TV.IsSelected && ((string)TV.SelectedNode.Tag != Preference.path_root)); }
         }

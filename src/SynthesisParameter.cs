@@ -5,7 +5,7 @@ namespace WPS
 {
 	public class SynthesisParameter
 	{
-		public bool isPapaer;
+		public bool isPaper;
 		public Paper paper;
 		public Image image = null;
 		public int width;
@@ -13,14 +13,14 @@ namespace WPS
  
 		public SynthesisParameter(int w, int h)
 		{
-			isPapaer = false;
+			isPaper = false;
 			width = w;
 			height = h;
 		}
 
 		public SynthesisParameter(Paper inP)
 		{
-			isPapaer = true;
+			isPaper = true;
 			paper = inP;
 			if (File.Exists(paper.path))
 			{
@@ -30,12 +30,12 @@ namespace WPS
 
 		public int Width
 		{
-			get { return (isPapaer && image != null) ? image.Width : width; }
+			get { return (isPaper && image != null) ? image.Width : width; }
 		}
 
 		public int Height
 		{
-			get { return (isPapaer && image != null) ? image.Height : height; }
+			get { return (isPaper && image != null) ? image.Height : height; }
 		}
 	}
 }

@@ -960,7 +960,7 @@ namespace WPS
 					w = Preference.swin_opt_canvasX / Preference.swin_opt_divide;
 				} else {
 					sp = sps[index++ % sps.Count];
-					if (sp.isPapaer) {
+					if (sp.isPaper) {
 						if (sp.paper.resize == 0) {
 							w = sp.image.Width;
 						} else if (sp.paper.resize == 999) {
@@ -998,7 +998,7 @@ namespace WPS
 						w = mWin.CalcFraction(wx[m], sp.Height, sp.Width);
 						if (Preference.swin_opt_bumpy) {
 							if (wysums[m] < Preference.swin_opt_canvasY) {
-								if (sp.isPapaer) {
+								if (sp.isPaper) {
 									img = (sp.paper.layout == 2 || (sp.paper.ox == 0 && sp.paper.oy == 0)) ? sp.image :
 									mWin.ShiftedImage(sp.image, sp.paper.layout, sp.paper.ox * wx[m] / sp.paper.wx, sp.paper.oy * w / sp.paper.wy, wx[m], w, true);
 									g.DrawImage(img, px[m], wysums[m], wx[m], w);
@@ -1010,7 +1010,7 @@ namespace WPS
 								wymin = Math.Min(wymin, wysums[m]);
 							}
 						} else {
-							if (sp.isPapaer) {
+							if (sp.isPaper) {
 								g.DrawImage(sp.image, px[m], wysum, wx[m], w);
 							} else {
 								g.FillRectangle(SystemBrushes.Desktop, px[m], wysum, wx[m], w);
@@ -1024,7 +1024,7 @@ namespace WPS
 			g.Dispose();
 
 			foreach (SynthesisParameter theSp in sps) {
-				if (theSp.isPapaer) theSp.image.Dispose();
+				if (theSp.isPaper) theSp.image.Dispose();
 			}
 			if (PB1.Image != null) PB1.Image.Dispose();
 

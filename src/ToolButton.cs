@@ -330,7 +330,7 @@ namespace WPS
 			for (int i = 0 ; i < items.Count ; i++) ((ToolStripMenuItem)items[i]).Checked = (i == index);
 		}
 
-		public static ContextMenuStrip CretateDragMenu(EventHandler xevent)
+		public static ContextMenuStrip CreateDragMenu(EventHandler xevent)
 		{
 			ContextMenuStrip m = new ContextMenuStrip();
 			m.Items.AddRange(new ToolStripItem[] { NewToolStripMenuItem("コピー",DragDropEffects.Copy,xevent) , NewToolStripMenuItem("移動",DragDropEffects.Move,xevent) , NewToolStripSeparator() ,NewToolStripMenuItem("キャンセル",null,xevent)});

@@ -32,7 +32,7 @@ namespace WPS
         {
             Indent = Preference.tree_indent;
 
-            dragMenu = ToolStripTool.CretateDragMenu(OnDragMenuClick);
+            dragMenu = ToolStripTool.CreateDragMenu(OnDragMenuClick);
             dragMenu.Closed += OnDragMenuClosed;
 
             tracker = new DragTreeNodeTracker(this);
@@ -255,7 +255,7 @@ namespace WPS
                         if (old == Preference.path_root) Preference.path_root = neo;
                         Preference.nowBrowseData.arg = Utility.ReplacePath(Preference.nowBrowseData.arg, old, neo);
                         Utility.ReplaceStringArray(Preference.nowBrowseData.selects, old, neo);
-                        Utility.ReplacePaparsInfo(old, neo);
+                        Utility.ReplacePapersInfo(old, neo);
                         e.Node.Text = e.Label;
                         RenameTree(e.Node, old, neo);
                         ReorderTree(e.Node);
@@ -479,7 +479,7 @@ namespace WPS
                 {
                     Utility.MoveFilesToTrash(path + '\0');
                     SelectedNode.Remove();
-                    Utility.RemoveAllPaparsInfo(path);
+                    Utility.RemoveAllPapersInfo(path);
                     result = true;
                 }
                 else

@@ -151,13 +151,13 @@ namespace WPS
             }
         }
 
-        public static void ReplacePaparsInfo(string oldPath, string newPath)
+        public static void ReplacePapersInfo(string oldPath, string newPath)
         {
-            ReplacePaparsInfo1(oldPath, newPath);
-            ReplacePaparsInfo2(oldPath, newPath);
+            ReplacePaperPaths(oldPath, newPath);
+            ReplaceBrowsePaths(oldPath, newPath);
         }
 
-        public static void ReplacePaparsInfo1(string oldPath, string newPath)
+        public static void ReplacePaperPaths(string oldPath, string newPath)
         {
             Preference.db_papers.ForEach(p => p.path = ReplacePath(p.path, oldPath, newPath));
             foreach (PaperGroup pg in Preference.pgroups) {
@@ -165,7 +165,7 @@ namespace WPS
             }
         }
 
-        public static void ReplacePaparsInfo2(string oldPath, string newPath)
+        public static void ReplaceBrowsePaths(string oldPath, string newPath)
         {
             mWin.bHistory.ReplaceBrowseData(oldPath, newPath);
             if (Preference.homeBrowseData != null) {
@@ -174,7 +174,7 @@ namespace WPS
             }
         }
 
-        public static void RemoveAllPaparsInfo(string path)
+        public static void RemoveAllPapersInfo(string path)
         {
             Preference.db_papers.RemoveAll(p => IsUnder(p.path, path));
             foreach (PaperGroup pg in Preference.pgroups) pg.paths.RemoveAll(p => IsUnder(p, path));

@@ -79,7 +79,7 @@ namespace WPS.Tests
 
 				string two = Path.Combine(app.Root, "two");
 				Assert.Contains(app.Get(() => app.Win.bHistory.hList), d => d.arg == two);
-				app.Do(() => Utility.RemoveAllPaparsInfo(two));
+				app.Do(() => Utility.RemoveAllPapersInfo(two));
 				Assert.DoesNotContain(app.Get(() => app.Win.bHistory.hList), d => d.arg == two || d.arg == one);
 				Assert.NotNull(app.Paper("d.png"));
 			}
