@@ -822,8 +822,8 @@ namespace WPS
             AddTree(parent, path);
             if (Preference.nowBrowseData.mode == DispMode.フォルダ)
             {
-                Paper paer = new Paper(path, false);
-                ListViewItem item = NewListItem(paer);
+                Paper paper = new Paper(path, false);
+                ListViewItem item = NewListItem(paper);
                 items.Add(item);
                 items.Sort((x, y) => { return sorter.Compare(x, y); });
                 int index = items.IndexOf(item);
