@@ -280,7 +280,7 @@ namespace WPS
             TV.SetForeColor();
             TV.SetBackColor();
             TV.ImageList = IconList16B;
-            TV.ImageIndex = TV.SelectedImageIndex = 1;
+            TV.ImageIndex = TV.SelectedImageIndex = (int)IconType16B.FolderClose;
             TV.Setup();
             TV.DispTitle += DispTitle;
             TV.DispError += OnDispError;
@@ -530,8 +530,8 @@ namespace WPS
                         // タイマー停止
                         StopTimer();
                         Preference.timerIsActive = false;
-                        TimerButton.ImageIndex = 2;
-                        if (ContWin != null) ContWin.TimerButton.ImageIndex = 13;
+                        TimerButton.ImageIndex = (int)IconType24.Start;
+                        if (ContWin != null) ContWin.TimerButton.ImageIndex = (int)IconType16.Start;
                         // 終了したら元の順番に並べ替え
                         if (WindowState != FormWindowState.Minimized)
                             LV.ResortCountAndDisplay();
@@ -550,8 +550,8 @@ namespace WPS
                         {
                             // タイマー開始
                             Preference.timerIsActive = true;
-                            TimerButton.ImageIndex = 3;
-                            if (ContWin != null) ContWin.TimerButton.ImageIndex = 14;
+                            TimerButton.ImageIndex = (int)IconType24.Stop;
+                            if (ContWin != null) ContWin.TimerButton.ImageIndex = (int)IconType16.Stop;
                             CalcTimerSpan();
                             NextPaperByTimer(0);
                             // ボタン類を更新

@@ -58,29 +58,29 @@ namespace WPS {
 							case "jpg":
 							case "jpeg":
 							case "jfif":
-								paper.iconIndex = 3;//image/jpeg
+								paper.iconIndex = (int)IconType16B.Jpg;
 								break;
 							case "png":
-								paper.iconIndex = 4;//image/png
+								paper.iconIndex = (int)IconType16B.Png;
 								break;
 							case "bmp":
-								paper.iconIndex = 5;//image/bmp
+								paper.iconIndex = (int)IconType16B.Bmp;
 								break;
 							case "webp":
-								paper.iconIndex = 6;//image/webp
+								paper.iconIndex = (int)IconType16B.Webp;
 								break;
 							case "gif":
-								paper.iconIndex = 7;//image/gif
+								paper.iconIndex = (int)IconType16B.Gif;
 								break;
 							default:
-								paper.iconIndex = 8;//application/octet-stream
+								paper.iconIndex = (int)IconType16B.Other;
 								break;
 						}
 					} else {
-						paper.iconIndex = 8;//application/octet-stream
+						paper.iconIndex = (int)IconType16B.Other;
 					}
 				} else {
-					paper.iconIndex = 1;//text/html
+					paper.iconIndex = (int)IconType16B.FolderClose;
 				}
 			}
 		}

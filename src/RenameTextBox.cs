@@ -42,7 +42,7 @@ namespace WPS
 				this.Multiline = true;
 				this.Font = mLV.sFont;
 
-				if (item.SubItems[1].Tag == null)
+				if (item.SubItems[(int)ColumnType.Parent].Tag == null)
 				{
 					// ラベルが非表示の場合
 					Finish();
@@ -50,7 +50,7 @@ namespace WPS
 				}
 				else
 				{
-					Rectangle rect = (Rectangle)item.SubItems[1].Tag;
+					Rectangle rect = (Rectangle)item.SubItems[(int)ColumnType.Parent].Tag;
 					this.Size = rect.Size;
 					this.Location = rect.Location;
 				}

@@ -224,12 +224,12 @@ namespace WPS
 
         protected override void OnAfterExpand(TreeViewEventArgs e)
         {
-            if (e.Node.ImageIndex != 0) e.Node.SelectedImageIndex = e.Node.ImageIndex = 2;
+            if (e.Node.ImageIndex != (int)IconType16B.Root) e.Node.SelectedImageIndex = e.Node.ImageIndex = (int)IconType16B.FolderOpen;
         }
 
         protected override void OnAfterCollapse(TreeViewEventArgs e)
         {
-            if (e.Node.ImageIndex != 0) e.Node.SelectedImageIndex = e.Node.ImageIndex = 1;
+            if (e.Node.ImageIndex != (int)IconType16B.Root) e.Node.SelectedImageIndex = e.Node.ImageIndex = (int)IconType16B.FolderClose;
         }
 
         protected override void OnAfterLabelEdit(NodeLabelEditEventArgs e)
@@ -373,7 +373,7 @@ namespace WPS
             EndUpdate();
 
             Nodes[0].NodeFont = new System.Drawing.Font(Font, System.Drawing.FontStyle.Bold);
-            Nodes[0].SelectedImageIndex = Nodes[0].ImageIndex = 0;
+            Nodes[0].SelectedImageIndex = Nodes[0].ImageIndex = (int)IconType16B.Root;
             if (Preference.nowBrowseData.mode != DispMode.フォルダ) Nodes[0].Expand();
 
             Preference.block_event = false;
