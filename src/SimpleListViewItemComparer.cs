@@ -73,10 +73,10 @@ namespace WPS
 						Paper p2 = (Paper)item2.Tag;
 						switch (column)
 						{
-						case 0:
+						case (int)ColumnType.Name:
 							ret = WinAPI.StrCmpLogicalW(Utility.FileName(p1.path), Utility.FileName(p2.path));
 							break;
-						case 1:
+						case (int)ColumnType.Parent:
 							ret = Utility.ComparePath(Path.GetDirectoryName(p1.path), Path.GetDirectoryName(p2.path));
 							break;
 						default:
